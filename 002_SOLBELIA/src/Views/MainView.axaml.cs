@@ -1,0 +1,18 @@
+using Avalonia.Controls;
+using SOLBELIA.ViewModels;
+using PelvizaBaseControls;
+using SelleRen.Models;
+
+namespace SOLBELIA.Views;
+
+public partial class MainView : UserControl
+{
+    public MainView()
+    {
+        InitializeComponent();
+
+        // Must follow InitializeComponent, which assigns the named bottomInfoPanel field.
+        bottomInfoPanel.NameComplex = App.NameComplex;
+        bottomInfoPanel.NameTypeComplex = App.NameTypeComplex;
+    }
+}

@@ -1,0 +1,16 @@
+using Avalonia.Controls.Shapes;
+using Avalonia;
+using Eremex.Avalonia.Charts;
+using PelvizaBaseControls;
+using System.Reactive.Linq;
+
+namespace GarlaRel;
+
+/// <summary>
+/// Which side of the chart a vertical value axis is drawn on.
+/// </summary>
+public enum TypeVerticalAxis
+{
+    Left,
+    Right,
+}
