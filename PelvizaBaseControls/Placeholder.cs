@@ -1,0 +1,1 @@
+namespace PelvizaBaseControls { public static class Placeholder {} }
