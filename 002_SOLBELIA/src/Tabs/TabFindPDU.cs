@@ -1,0 +1,10 @@
+using Avalonia.Controls;
+
+namespace SOLBELIA.Tabs;
+
+/// <summary>
+/// Вкладка поиска ПДУ (DataContext = MainViewModel).
+/// </summary>
+public partial class TabFindPDU : UserControl
+{
+}
