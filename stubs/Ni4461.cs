@@ -1,0 +1,25 @@
+// Stand-in for the NI USB-4461 converter (driver and device): one device, always present,
+// input looped back from its output (see LoopbackConverter).
+using System.Collections.Generic;
+
+namespace ParnasAdcDac
+{
+    /// <summary>NI USB-4461 stand-in.</summary>
+    public class Ni4461 : LoopbackConverter
+    {
+        public Ni4461()
+        {
+            Name = "NI USB-4461";
+        }
+
+        public override IEnumerable<LimitRange> OutputLimitRangeList { get; } = new[]
+        {
+            new LimitRange { Name = "±1 В", Minimum = -1, Maximum = 1 },
+            new LimitRange { Name = "±10 В", Minimum = -10, Maximum = 10 },
+        };
+
+        protected override double MaxSampleRate => 204800;
+
+        protected override IReadOnlyList<string> FindSerialNumbers() => new[] { "1A2B3C4" };
+    }
+}
