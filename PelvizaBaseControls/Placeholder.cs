@@ -1,1 +1,0 @@
-namespace PelvizaBaseControls { public static class Placeholder {} }
