@@ -7,7 +7,7 @@ namespace SOLBELIA;
 /// <summary>
 /// Reads licence fields from the hardware key via GetValue(address, length).
 /// </summary>
-public class ControlKeySolbeLia : ParnasBaseControls.ControlKey
+public class ControlKeySolbeLia : PelvizaBaseControls.ControlKey
 {
     const string validate_string = "LF";
 

@@ -1,11 +1,10 @@
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SOLBELIA.Models;
 using ParnasAdcDac;
 using PelriLix;
-using ParnasBaseControls;
-using ParnasBaseControls.Extensions;
+using PelvizaBaseControls;
+using PelvizaBaseControls.Extensions;
 using ObdeTra;
 using System;
 using System.Collections.Generic;
@@ -21,9 +20,9 @@ namespace SOLBELIA.ViewModels
     {
         #region Настройки панелей интерфейса
 
-        double WidthPanelLeft => 300;
+        public double WidthPanelLeft => 300;
 
-        double WidthPanelRight => 300;
+        public double WidthPanelRight => 300;
         #endregion
         #region Списки методов
         [ObservableProperty] private FindPduViewModel _findPDU;
@@ -165,7 +164,7 @@ namespace SOLBELIA.ViewModels
         {
             // The frequency lists of all methods share this one file, each in a table named after
             // the method.
-            pathConfigListLF = System.IO.Path.Combine(ParnasBaseControls.MainConfig.ConfigsDirectory, "listlf.ini");
+            pathConfigListLF = System.IO.Path.Combine(PelvizaBaseControls.MainConfig.ConfigsDirectory, "listlf.ini");
             FileTools.CheckExistsFile(pathConfigListLF);
             // Set before the managers are built so that anything reaching MainViewModel.Instance
             // during construction finds this object.
@@ -182,6 +181,8 @@ namespace SOLBELIA.ViewModels
             settingsInterface = new SettingsViewModel() { Header = "Интерфейс", View = SettingsInterfaceView };
 
             settingsConncetingGeneratorsView = new SettingsConncetingView();
+            // The reference-clock settings under the IP and port fields belong to the generators.
+            settingsConncetingGeneratorsView.Generators = ManagerGenerators;
             settingsConncetingGenerators = new SettingsViewModel() { Header = "Генератор", View = settingsConncetingGeneratorsView };
 
             settingsCalibrationMicrophoneView = new SettingsCalibrationMicrophoneView();
@@ -382,6 +383,7 @@ namespace SOLBELIA.ViewModels
         /// Restarts only the method whose tab is visible, leaving the tab as it is. Does nothing at
         /// all when no ADC is selected.
         /// </summary>
+        [RelayCommand]
         public async Task Reset()
         {
             if (ManagerAdcDac.Selected is null) return;
@@ -453,15 +455,14 @@ namespace SOLBELIA.ViewModels
             settingsCalibrationVibrationSensorView.DataContext = ManagerAdcDac;
             // The dialog always opens on the interface page.
             mainSettingsView.SelectedSetting = settingsInterface;
-            await ParnasBaseControls.MessageBox.MessageBoxWindow.ShowPanel(
-                mainSettingsView, "Настройки", ParnasBaseControls.MessageBox.TypeButtonsMessageBox.Close,
+            await PelvizaBaseControls.MessageBox.MessageBoxWindow.ShowPanel(
+                mainSettingsView, "Настройки", PelvizaBaseControls.MessageBox.TypeButtonsMessageBox.Close,
                 1000, 800, true);
         }
 
         /// <summary>
         /// The view models of methods missing from the licence stay null, and the tab commands and
-        /// HideAllTab skip them. The Enabled flags cover PDU, AEP find and AEP research only;
-        /// nothing here sets IsEnabledResearchLfPemin.
+        /// HideAllTab skip them. The Enabled flags follow the licensed methods.
         /// </summary>
         public void SetMethodsInLicense(TypeSolbeLia typeprogramm, TypeMethodLF[] methods)
         {
@@ -472,6 +473,7 @@ namespace SOLBELIA.ViewModels
                     IsEnabledFindPdu = methods.Contains(TypeMethodLF.PDU_Find);
                     IsEnabledFindAep = methods.Contains(TypeMethodLF.AEP_Find);
                     IsEnabledResearchAep = methods.Contains(TypeMethodLF.AEP_Research);
+                    IsEnabledResearchLfPemin = methods.Contains(TypeMethodLF.LF_Pemin);
                     foreach (TypeMethodLF method in methods)
                     {
                         switch (method)

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using SOLBELIA.ViewModels;
 using PelvizaBaseControls;
-using SelleRen.Models;
 
 namespace SOLBELIA.Views;
 

@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Media;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using PelvizaBaseControls.MessageBox;
+using SOLBELIA.Tabs;
+using SOLBELIA.ViewModels;
+using SOLBELIA.Views;
+using Xunit;
+
+namespace SOLBELIA.Tests;
+
+public class AppTests
+{
+    /// <summary>Runs the UI queue until the value appears (10 s at most).</summary>
+    static async Task<T> WaitFor<T>(Func<T?> get) where T : class
+    {
+        for (int i = 0; i < 1000; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            if (get() is T value) return value;
+            await Task.Delay(10);
+        }
+        throw new TimeoutException();
+    }
+
+    static async Task WaitFor(Func<bool> condition) => await WaitFor(() => condition() ? "" : null);
+
+    /// <summary>Waits for the open message box with this text and presses its button.</summary>
+    static async Task Answer(IClassicDesktopStyleApplicationLifetime desktop, string text, string button)
+    {
+        MessageBoxWindow box = await WaitFor(() => desktop.Windows.OfType<MessageBoxWindow>()
+            .FirstOrDefault(w => w.IsVisible && w.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == text)));
+        box.GetLogicalDescendants().OfType<Button>().Single(b => b.IsVisible && (string?)b.Content == button)
+            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+    }
+
+    [AvaloniaFact]
+    public async Task Start_without_key_runs_demo_on_spectrum_analyzer_and_exit_releases_converters()
+    {
+        App app = (App)Application.Current!;
+        ClassicDesktopStyleApplicationLifetime desktop = new();
+        app.ApplicationLifetime = desktop;
+        app.OnFrameworkInitializationCompleted();
+        Assert.IsType<SplashScreenWindow>(desktop.MainWindow);
+
+        await Answer(desktop, "Ключ апаратной защиты не найден", "ОК");
+        await Answer(desktop, "Запустить демо режим?", "Да");
+
+        CustomMainWindow window = await WaitFor(() => desktop.MainWindow as CustomMainWindow);
+        Assert.Equal("ПО Измерительная система \"ПАРНАС-НЧ\" (Демо)", window.Title);
+        MainViewModel viewModel = (MainViewModel)window.DataContext!;
+        Assert.True(viewModel.IsMeasureSystem);
+        TabSpectrumAnalyzerLF tab = window.GetVisualDescendants().OfType<TabSpectrumAnalyzerLF>().Single();
+        await WaitFor(() => viewModel.IsVisibleTabSpectrumAnalyzer && tab.Chart.Data.Count > 0);
+        ParnasAdcDac.AdcDacBase adcDac = viewModel.ManagerAdcDac.Selected!;
+        Assert.NotNull(adcDac.LastSpectrum);
+        Assert.True(adcDac.IsRead);
+        Assert.Equal(adcDac.LastSpectrum!.Unit, tab.Chart.UnitMeasureAxisY);
+
+        window.Close();
+        desktop.Shutdown();
+        Assert.False(adcDac.IsRead);
+        Assert.Empty(viewModel.ManagerAdcDac.All);
+    }
+
+    [AvaloniaFact]
+    public void Licence_enables_only_the_licensed_methods()
+    {
+        MainViewModel viewModel = new MainViewModel();
+        viewModel.SetMethodsInLicense(TypeSolbeLia.SolbeLia, [TypeMethodLF.LF_Pemin]);
+        Assert.True(viewModel.IsEnabledResearchLfPemin);
+        Assert.NotNull(viewModel.ResearchLfPemin);
+        Assert.False(viewModel.IsEnabledFindPdu);
+        Assert.Null(viewModel.FindPDU);
+    }
+
+    [AvaloniaFact]
+    public void Interface_scale_applies_to_main_view_and_is_kept()
+    {
+        MainViewModel viewModel = new MainViewModel();
+        Window window = new Window { Content = new MainView(), DataContext = viewModel };
+        window.Show();
+        viewModel.SettingsInterfaceView.Scale = 1.5;
+        Dispatcher.UIThread.RunJobs();
+        ScaleTransform scale = (ScaleTransform)window.GetVisualDescendants().OfType<LayoutTransformControl>().First().LayoutTransform!;
+        Assert.Equal(1.5, scale.ScaleX);
+        window.Close();
+
+        Assert.Equal(1.5, new MainViewModel().SettingsInterfaceView.Scale);
+    }
+}
