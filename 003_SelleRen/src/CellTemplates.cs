@@ -23,7 +23,7 @@ namespace SelleRen
 				HorizontalAlignment = HorizontalAlignment.Stretch,
 				VerticalAlignment = VerticalAlignment.Stretch,
 				SelectedIndexUnit = index,
-				[!SpinFrequencyEditor.ValueProperty] = new Avalonia.Data.Binding("Value", Avalonia.Data.BindingMode.TwoWay)
+				[!SpinFrequencyEditor.ValueProperty] = new Avalonia.Data.Binding("Value") { Mode = Avalonia.Data.BindingMode.TwoWay }
 			}, null))
 		};
 
@@ -34,7 +34,7 @@ namespace SelleRen
 				Margin = thickness ?? new Thickness(2),
 				HorizontalAlignment = HorizontalAlignment.Stretch,
 				VerticalAlignment = VerticalAlignment.Stretch,
-				[!SpinEditor.ValueProperty] = new Avalonia.Data.Binding("Value", Avalonia.Data.BindingMode.TwoWay)
+				[!SpinEditor.ValueProperty] = new Avalonia.Data.Binding("Value") { Mode = Avalonia.Data.BindingMode.TwoWay }
 			}, null))
 		};
 	}

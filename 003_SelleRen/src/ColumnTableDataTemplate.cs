@@ -8,9 +8,7 @@ using Avalonia.Markup.Xaml.Templates;
 using CommunityToolkit.Mvvm.Messaging;
 using Eremex.AvaloniaUI.Controls.DataControl;
 using Eremex.AvaloniaUI.Controls.DataGrid;
-using Eremex.AvaloniaUI.Controls.DataGrid.Primitives;
 using Eremex.AvaloniaUI.Controls.Editors;
-using PelvizaUI;
 
 namespace SelleRen;
 
@@ -26,7 +24,7 @@ public class ColumnTableDataTemplate : ITemplate<object, GridColumn>
         // These bindings have no source, so they resolve against the column's DataContext.
         GridColumn column = new GridColumn()
         {
-            [!ColumnBase.HeaderToolTipProperty] = new Avalonia.Data.Binding("ToolTip", BindingMode.Default),
+            [!ColumnBase.HeaderToolTipProperty] = new Avalonia.Data.Binding("ToolTip") { Mode = BindingMode.Default },
             [!ColumnBase.AllowEditingProperty] = new Binding("AllowEditing") { Mode = BindingMode.TwoWay },
             [!ColumnBase.IsVisibleProperty] = new Binding("IsVisible") { Mode = BindingMode.TwoWay }
         };
@@ -46,15 +44,15 @@ public class ColumnTableDataTemplate : ITemplate<object, GridColumn>
                     header.TextAlignment = Avalonia.Media.TextAlignment.Center;
                     header.HorizontalAlignment = HorizontalAlignment.Stretch;
                     header.VerticalAlignment = VerticalAlignment.Stretch;
-                    header[!ToolTip.TipProperty] = new Binding("ToolTip", BindingMode.Default);
+                    header[!ToolTip.TipProperty] = new Binding("ToolTip") { Mode = BindingMode.Default };
                     header.FontWeight = Avalonia.Media.FontWeight.Bold;
                     header.TextWrapping = Avalonia.Media.TextWrapping.Wrap;
-                    header[!TextBlock.TextProperty] = new Binding("Header", BindingMode.Default);
+                    header[!TextBlock.TextProperty] = new Binding("Header") { Mode = BindingMode.Default };
                     // ColorBrush is checked only here; a brush assigned after the build is not
                     // bound.
                     if (customColumn.ColorBrush != null)
                         header[!TextBlock.ForegroundProperty] =
-                            new Binding("ColorBrush", BindingMode.Default);
+                            new Binding("ColorBrush") { Mode = BindingMode.Default };
                     return header;
                 }).Invoke(),
                 null))
@@ -68,7 +66,7 @@ public class ColumnTableDataTemplate : ITemplate<object, GridColumn>
         column.Width = new GridLength(1,GridUnitType.Star);
         column.SortDirection = customColumn.SortDirection;
         column.SortIndex = customColumn.SortIndex;
-        column.SortMode = SortMode.SortExpression;
+        column.SortMode = SortMode.Custom;
 
         if (customColumn.CellTemplate != null)
         {
@@ -87,10 +85,10 @@ public class ColumnTableDataTemplate : ITemplate<object, GridColumn>
         {
             column.EditorProperties = new ComboBoxEditorProperties()
             {
-                [!ComboBoxEditorProperties.ItemsSourceProperty] = new Avalonia.Data.Binding("ListObjects", Avalonia.Data.BindingMode.Default),
+                [!ComboBoxEditorProperties.ItemsSourceProperty] = new Avalonia.Data.Binding("ListObjects") { Mode = Avalonia.Data.BindingMode.Default },
                 [!ComboBoxEditorProperties.DisplayMemberProperty] =
-                    new Binding("ObjectDisplayMember", Avalonia.Data.BindingMode.Default),
-                [!ComboBoxEditorProperties.ValueMemberProperty] = new Binding("ObjectValueMember", Avalonia.Data.BindingMode.Default)
+                    new Binding("ObjectDisplayMember") { Mode = Avalonia.Data.BindingMode.Default },
+                [!ComboBoxEditorProperties.ValueMemberProperty] = new Binding("ObjectValueMember") { Mode = Avalonia.Data.BindingMode.Default }
             };
         }
         customColumn.DataGridColumn = column;

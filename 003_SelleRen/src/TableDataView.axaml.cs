@@ -47,9 +47,10 @@ public partial class TableDataView : UserControl
                 {
                     foreach (FilterDataTable item in viewModel.Filters)
                     {
-                        if (item.IsEnabled)
+                        // Every enabled filter counts: a row is shown only if all of them pass it.
+                        if (item.IsEnabled && !item.FuncFilter(args.SourceItemIndex))
                         {
-                            args.Visible = item.FuncFilter(args.SourceItemIndex);
+                            args.Visible = false;
                         }
                     }
                 }
@@ -159,7 +160,7 @@ public partial class TableDataView : UserControl
                 IClipboard? clipboard = TopLevel.GetTopLevel(this)?.Clipboard;
                 if (clipboard != null)
                 {
-                    IEnumerable<object>? data = await clipboard.GetDataAsync(DataFormats.Files) as IEnumerable<object>;
+                    IEnumerable<IStorageItem>? data = await clipboard.TryGetFilesAsync();
 
                     // Only the first file on the clipboard is imported.
                     if (data != null && data.Count() > 0)
@@ -263,7 +264,7 @@ public partial class TableDataView : UserControl
     /// </summary>
     private async void Drop(object? sender, DragEventArgs e)
     {
-        IEnumerable<IStorageItem>? data = e.Data?.GetFiles();
+        IEnumerable<IStorageItem>? data = e.DataTransfer.TryGetFiles();
 
         if (data != null && data.Count() > 0)
         {
@@ -278,13 +279,16 @@ public partial class TableDataView : UserControl
     private async Task OpenSmartImport(string path)
     {
         // A null stream means the file could not be opened, and nothing is imported.
-        FileStream? fileStream = FileTools.OpenFileStream(path, FileMode.Open);
+        using FileStream? fileStream = FileTools.OpenFileStream(path, FileMode.Open);
 
         if (fileStream != null)
         {
             if (DataContext is TableDataViewModel viewModel)
             {
-                DataTable table = await viewModel.SmartImportToDataTable(fileStream);
+                DataTable? table = await viewModel.SmartImportToDataTable(fileStream);
+                // A null table means the dialog was cancelled: nothing is imported.
+                if (table == null)
+                    return;
 
                 // A false result shows the import error message.
                 if (!await viewModel.SetDataTable(table))

@@ -345,11 +345,9 @@ public partial class TableDataViewModel : ObservableObject
                                     if (data.Rows[i].ItemArray[j].ValueToDouble(out double value))
                                         DataTable.Rows[indexRow].SetField(Columns[IndexColumnsWithoutHide].DataTableColumn, value);
                                 }
-                                // This is a separate if, not an else-if with the Double branch. A
-                                // Double column therefore also falls into the else below and gets
-                                // the raw value written again over the converted one, and any
-                                // exception from that write is swallowed.
-                                if (Columns[IndexColumnsWithoutHide].TypeColumn == TypeCustomColumn.ListObject)
+                                // A value that does not parse leaves a Double cell empty; other
+                                // columns take the raw value, and a failing write is swallowed.
+                                else if (Columns[IndexColumnsWithoutHide].TypeColumn == TypeCustomColumn.ListObject)
                                 {
                                     object v = await Columns[IndexColumnsWithoutHide].CheckImportObject(data.Rows[i].ItemArray[j]);
                                     if (v == null)

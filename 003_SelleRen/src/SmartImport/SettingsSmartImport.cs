@@ -258,11 +258,14 @@ namespace SelleRen.SmartImport
         }
 
         /// <summary>
-        /// Separator changes re-parse only the text-based sources. For other types, the table list
-        /// is left untouched.
+        /// Separator changes re-parse only the text-based sources, then select the rebuilt table at
+        /// the same position. For other types, the table list is left untouched.
         /// </summary>
         private void UpdateSeparatedData()
         {
+            if (TypeFile != TypeImportFile.Text && TypeFile != TypeImportFile.Clipboard)
+                return;
+            int indexSelect = SelectedTableFromFile == null ? 0 : TablesFromFile.IndexOf(SelectedTableFromFile);
             if (TypeFile == TypeImportFile.Text)
             {
                 UpdateFileText();
@@ -271,6 +274,8 @@ namespace SelleRen.SmartImport
             {
                 UpdateTextClipboard();
             }
+            SelectedTableFromFile = indexSelect >= 0 && indexSelect < TablesFromFile.Count ? TablesFromFile[indexSelect]
+                : TablesFromFile.FirstOrDefault();
         }
 
         /// <summary>
