@@ -5,6 +5,8 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Eremex.AvaloniaUI.Charts;
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using PelvizaBaseControls;
 
 namespace GarlaRel
 {
@@ -107,6 +109,7 @@ namespace GarlaRel
         public ChartBars()
         {
             this.InitializeComponent();
+            toolbarButtonItemSave.Click += async (s, a) => { await Save(); };
             // The registered default adapter is one instance shared by every ChartBars, so each
             // control gets its own here; otherwise SetData on one chart would change the others.
             DataAdapter = new SortedNumericDataAdapter();
@@ -120,6 +123,13 @@ namespace GarlaRel
             {
                 UpdateColorChart();
             };
+        }
+        /// <summary>
+        /// Saves the chart as an image through the save dialog.
+        /// </summary>
+        public async Task Save()
+        {
+            await SaveTools.ShowSaveControlDialogWindow(this, "График", 500);
         }
         /// <summary>
         /// Replaces the whole series with bars paired by index. Arrays of 3 frequencies and 2

@@ -7,8 +7,6 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Eremex.AvaloniaUI.Charts;
 using Eremex.AvaloniaUI.Controls.Bars.Items;
-using Eremex.AvaloniaUI.Controls.Grid.Menu;
-using Eremex.AvaloniaUI.Controls.Input;
 using PelvizaBaseControls;
 using System;
 using System.Collections.Generic;
@@ -49,6 +47,10 @@ namespace GarlaRel
         public double TopRange { get => GetValue(TopRangeProperty); set => SetValue(TopRangeProperty, value); }
         public double BottomRange { get => GetValue(BottomRangeProperty); set => SetValue(BottomRangeProperty, value); }
         public string LabelY { get => GetValue(LabelYProperty); set => SetValue(LabelYProperty, value); }
+        /// <summary>
+        /// Unit of the Y axis; the title shows its Name after LabelY.
+        /// </summary>
+        public object? UnitMeasureAxisY { get => GetValue(UnitMeasureAxisYProperty); set => SetValue(UnitMeasureAxisYProperty, value); }
         public string MarkersUnits { get => GetValue(MarkersUnitsProperty); set => SetValue(MarkersUnitsProperty, value); }
         public bool IsAutoScaleX { get => GetValue(IsAutoScaleXProperty); set => SetValue(IsAutoScaleXProperty, value); }
         public bool IsMHz { get => GetValue(IsMHzProperty); set => SetValue(IsMHzProperty, value); }
@@ -82,6 +84,8 @@ namespace GarlaRel
         AvaloniaProperty.Register<ChartSpectrum, double>(nameof(BottomRange), 0, false, Avalonia.Data.BindingMode.OneWay);
         public static readonly StyledProperty<string> LabelYProperty =
         AvaloniaProperty.Register<ChartSpectrum, string>(nameof(LabelY), "Уровень, ", false, Avalonia.Data.BindingMode.OneWay);
+        public static readonly StyledProperty<object?> UnitMeasureAxisYProperty =
+        AvaloniaProperty.Register<ChartSpectrum, object?>(nameof(UnitMeasureAxisY), null, false, Avalonia.Data.BindingMode.OneWay);
         public static readonly StyledProperty<string> MarkersUnitsProperty =
         AvaloniaProperty.Register<ChartSpectrum, string>(nameof(MarkersUnits), null, false, Avalonia.Data.BindingMode.OneWay);
         public static readonly StyledProperty<bool> IsAutoScaleXProperty =
@@ -389,7 +393,7 @@ namespace GarlaRel
                                     min = value[i];
                                     maxPosition = offsetX + i * period;
                                 }
-                                else if (max > value[i])
+                                if (max > value[i])
                                 {
                                     max = value[i];
                                 }

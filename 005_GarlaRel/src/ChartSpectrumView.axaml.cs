@@ -304,6 +304,16 @@ namespace GarlaRel
                 SetValue(LabelYProperty, value);
             }
         }
+        public static readonly StyledProperty<object?> UnitMeasureAxisYProperty = AvaloniaProperty.Register<ChartSpectrumView, object?>(
+            nameof(UnitMeasureAxisY));
+        /// <summary>
+        /// Единица измерения по оси Y (в подписи оси выводится её Name)
+        /// </summary>
+        public object? UnitMeasureAxisY
+        {
+            get { return GetValue(UnitMeasureAxisYProperty); }
+            set { SetValue(UnitMeasureAxisYProperty, value); }
+        }
         /// <summary>
         /// Размерность маркеров (рисуется в ПЛ с резолвером)
         /// </summary>
@@ -746,7 +756,7 @@ namespace GarlaRel
                                                max = value[i];
                                                maxp = offsetX + i * period;
                                            }
-                                           else if (min > value[i])
+                                           if (min > value[i])
                                            {
                                                min = value[i];
                                            }

@@ -15,8 +15,8 @@ using CommunityToolkit.Mvvm.Input;
 using Eremex.AvaloniaUI.Controls.Editors;
 using Eremex.AvaloniaUI.Controls.PropertyGrid;
 using Eremex.AvaloniaUI.Icons.Other;
-using ParnasBaseControls;
-using ParnasBaseControls.Editors;
+using PelvizaBaseControls;
+using PelvizaBaseControls.Editors;
 
 /// <summary>
 /// Отображает менеджмент маркеров спектра
@@ -166,7 +166,7 @@ public partial class MarkersSpectrum : UserControl
     }
 
     public static readonly StyledProperty<RelayCommand> AddMarkerCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>(nameof(AddMarkerCommand), null);
+        AvaloniaProperty.Register<MarkersSpectrum, RelayCommand>(nameof(AddMarkerCommand), null);
 
     public RelayCommand AddMarkerCommand
     {
@@ -175,7 +175,7 @@ public partial class MarkersSpectrum : UserControl
     }
 
     public static readonly StyledProperty<RelayCommand> AddDeltaMarkerCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>(nameof(AddDeltaMarkerCommand), null);
+        AvaloniaProperty.Register<MarkersSpectrum, RelayCommand>(nameof(AddDeltaMarkerCommand), null);
 
     public RelayCommand AddDeltaMarkerCommand
     {
@@ -184,7 +184,7 @@ public partial class MarkersSpectrum : UserControl
     }
 
     public static readonly StyledProperty<RelayCommand> RemoveMarkerCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>(nameof(RemoveMarkerCommand), null);
+        AvaloniaProperty.Register<MarkersSpectrum, RelayCommand>(nameof(RemoveMarkerCommand), null);
 
     public RelayCommand RemoveMarkerCommand
     {
@@ -193,7 +193,7 @@ public partial class MarkersSpectrum : UserControl
     }
 
     public static readonly StyledProperty<RelayCommand> SetCenterMarkerCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>(nameof(SetCenterMarkerCommand), null);
+        AvaloniaProperty.Register<MarkersSpectrum, RelayCommand>(nameof(SetCenterMarkerCommand), null);
 
     public RelayCommand SetCenterMarkerCommand
     {
@@ -202,7 +202,7 @@ public partial class MarkersSpectrum : UserControl
     }
 
     public static readonly StyledProperty<RelayCommand> SetMaximumMarkerCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>(nameof(SetMaximumMarkerCommand), null);
+        AvaloniaProperty.Register<MarkersSpectrum, RelayCommand>(nameof(SetMaximumMarkerCommand), null);
 
     public RelayCommand SetMaximumMarkerCommand
     {
@@ -211,7 +211,7 @@ public partial class MarkersSpectrum : UserControl
     }
 
     public static readonly StyledProperty<RelayCommand> SetMaximumLeftMarkerCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>(nameof(SetMaximumLeftMarkerCommand), null);
+        AvaloniaProperty.Register<MarkersSpectrum, RelayCommand>(nameof(SetMaximumLeftMarkerCommand), null);
 
     public RelayCommand SetMaximumLeftMarkerCommand
     {
@@ -220,7 +220,7 @@ public partial class MarkersSpectrum : UserControl
     }
 
     public static readonly StyledProperty<RelayCommand> SetMaximumRightMarkerCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>(nameof(SetMaximumRightMarkerCommand), null);
+        AvaloniaProperty.Register<MarkersSpectrum, RelayCommand>(nameof(SetMaximumRightMarkerCommand), null);
 
     public RelayCommand SetMaximumRightMarkerCommand
     {

@@ -11,7 +11,7 @@ namespace GarlaRel;
 /// Time-axis scale panel in milliseconds: Value follows Maximum in auto mode, otherwise the user
 /// sets it.
 /// </summary>
-public class ScaleAxisOscillogram : UserControl
+public partial class ScaleAxisOscillogram : UserControl
 {
     public static readonly StyledProperty<double> WidthLabelProperty = AvaloniaProperty.Register<ScaleAxisOscillogram, double>(nameof(WidthLabel), 65);
 
@@ -79,10 +79,5 @@ public class ScaleAxisOscillogram : UserControl
                 Value = value;
             }
         });
-    }
-
-    private void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
     }
 }

@@ -92,7 +92,7 @@ public partial class ScaleAxisX : UserControl
     public static readonly StyledProperty<string> LabelProperty =
         AvaloniaProperty.Register<ScaleAxisX, string>("Label", "");
     public static readonly StyledProperty<RelayCommand> SetFullSpanCommandProperty =
-        AvaloniaProperty.Register<AveragingView, RelayCommand>("SetFullSpanCommand");
+        AvaloniaProperty.Register<ScaleAxisX, RelayCommand>("SetFullSpanCommand");
     public static readonly StyledProperty<string> LabelFullSpanProperty =
         AvaloniaProperty.Register<ScaleAxisX, string>("LabelFullSpan", "Весь спектр");
     public ScaleAxisX()

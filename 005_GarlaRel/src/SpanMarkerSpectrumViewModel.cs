@@ -1,7 +1,6 @@
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ParnasBaseControls;
-using GarlaRel.Models;
+using PelvizaBaseControls;
 using System;
 
 
@@ -38,7 +37,7 @@ public partial class SpanMarkerSpectrumViewModel : ObservableObject
     {
         Color = RandomColors.GetNextColor();
     }
-    public SpanMarkerSpectrumViewModel(double position, double span)
+    public SpanMarkerSpectrumViewModel(double position, double span) : this()
     {
         // While Span is still 0, both edges equal the position until Span is set.
         Position = position;

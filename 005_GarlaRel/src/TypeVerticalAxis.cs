@@ -1,6 +1,5 @@
 using Avalonia.Controls.Shapes;
 using Avalonia;
-using Eremex.Avalonia.Charts;
 using PelvizaBaseControls;
 using System.Reactive.Linq;
 

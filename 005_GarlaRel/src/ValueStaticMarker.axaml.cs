@@ -38,7 +38,7 @@ namespace GarlaRel
             // foreground is bound to this brush through the converter, so the text colour follows
             // the fill.
             border.Background = new SolidColorBrush(Color);
-            ColorProperty.GetObservable(this).Subscribe(value =>
+            this.GetObservable(ColorProperty).Subscribe(value =>
             {
                 border.Background = new SolidColorBrush(Color);
             });
