@@ -70,13 +70,16 @@ public partial class ManagerAudio : ObservableObject
     /// </summary>
     public void SetConfig(MainConfig mainConfig)
     {
-        config = mainConfig.AddSection(nameSection);
-        if (SelectedGenerator is null)
-            return;
-        if (double.TryParse(config.GetValue(keyFrequency), NumberStyles.Float, CultureInfo.InvariantCulture, out double frequency))
-            SelectedGenerator.Frequency = frequency;
-        if (double.TryParse(config.GetValue(keyLevel), NumberStyles.Float, CultureInfo.InvariantCulture, out double level))
-            SelectedGenerator.Level = level;
+        var section = mainConfig.AddSection(nameSection);
+        if (SelectedGenerator is not null)
+        {
+            if (double.TryParse(section.GetValue(keyFrequency), NumberStyles.Float, CultureInfo.InvariantCulture, out double frequency))
+                SelectedGenerator.Frequency = frequency;
+            if (double.TryParse(section.GetValue(keyLevel), NumberStyles.Float, CultureInfo.InvariantCulture, out double level))
+                SelectedGenerator.Level = level;
+        }
+        // Set after restoring, so the restored values are not written back.
+        config = section;
     }
 
     private void GeneratorPropertyChanged(object? sender, PropertyChangedEventArgs e)
