@@ -92,10 +92,9 @@ public abstract class PeripheralDeviceBase : IDisposable
     }
     public double SetParameters(string comand, double value, string units = "")
     {
-        // The value is sent with '.'. The reply's '.' becomes ',' before culture-dependent
-        // parsing, e.g. "0.25\n" becomes "0,25". If the reply does not parse, the requested value
-        // is returned.
-        if (double.TryParse(SetParameters(comand, value.ToString()!.Replace(',', '.') + units).Replace("\n", string.Empty).Replace('.', ','), out var newValue))
+        // The value is sent with '.', and the reply is read with '.' whatever the culture, e.g.
+        // "0.25\n" gives 0.25. If the reply does not parse, the requested value is returned.
+        if (double.TryParse(SetParameters(comand, value.ToString()!.Replace(',', '.') + units).Replace("\n", string.Empty), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var newValue))
             return newValue;
         return value;
     }
