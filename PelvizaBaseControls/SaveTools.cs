@@ -36,6 +36,6 @@ public static class SaveTools
         PixelSize pixels = new((int)Math.Ceiling(size.Width * scale), (int)Math.Ceiling(size.Height * scale));
         using RenderTargetBitmap bitmap = new(pixels, new Vector(96 * scale, 96 * scale));
         bitmap.Render(control);
-        bitmap.Save(path);
+        bitmap.Save(path, new PngBitmapEncoderOptions());
     }
 }
