@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia;
@@ -35,9 +36,9 @@ public class AppTests
     static async Task WaitFor(Func<bool> condition) => await WaitFor(() => condition() ? "" : null);
 
     /// <summary>Waits for the open message box with this text and presses its button.</summary>
-    static async Task Answer(IClassicDesktopStyleApplicationLifetime desktop, string text, string button)
+    static async Task Answer(List<Window> windows, string text, string button)
     {
-        MessageBoxWindow box = await WaitFor(() => desktop.Windows.OfType<MessageBoxWindow>()
+        MessageBoxWindow box = await WaitFor(() => windows.OfType<MessageBoxWindow>()
             .FirstOrDefault(w => w.IsVisible && w.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == text)));
         box.GetLogicalDescendants().OfType<Button>().Single(b => b.IsVisible && (string?)b.Content == button)
             .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -46,14 +47,17 @@ public class AppTests
     [AvaloniaFact]
     public async Task Start_without_key_runs_demo_on_spectrum_analyzer_and_exit_releases_converters()
     {
-        App app = (App)Application.Current!;
+        // The session's App is already initialised without a lifetime: a second App runs the
+        // desktop start on the same platform.
+        List<Window> windows = new();
+        using IDisposable opened = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => windows.Add(w));
         ClassicDesktopStyleApplicationLifetime desktop = new();
-        app.ApplicationLifetime = desktop;
+        App app = new App { ApplicationLifetime = desktop };
         app.OnFrameworkInitializationCompleted();
         Assert.IsType<SplashScreenWindow>(desktop.MainWindow);
 
-        await Answer(desktop, "Ключ апаратной защиты не найден", "ОК");
-        await Answer(desktop, "Запустить демо режим?", "Да");
+        await Answer(windows, "Ключ апаратной защиты не найден", "ОК");
+        await Answer(windows, "Запустить демо режим?", "Да");
 
         CustomMainWindow window = await WaitFor(() => desktop.MainWindow as CustomMainWindow);
         Assert.Equal("ПО Измерительная система \"ПАРНАС-НЧ\" (Демо)", window.Title);
