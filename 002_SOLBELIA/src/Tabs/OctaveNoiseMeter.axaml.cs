@@ -12,4 +12,10 @@ public partial class OctaveNoiseMeter : UserControl
     /// The one view model of the noise meter, shared with MainViewModel.
     /// </summary>
     public static OctaveNoiseMeterViewModel ViewModel { get; set; }
+
+    public OctaveNoiseMeter()
+    {
+        InitializeComponent();
+        DataContext = ViewModel;
+    }
 }

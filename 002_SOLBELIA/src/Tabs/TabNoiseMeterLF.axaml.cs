@@ -7,4 +7,8 @@ namespace SOLBELIA.Tabs;
 /// </summary>
 public partial class TabNoiseMeterLF : UserControl
 {
+    public TabNoiseMeterLF()
+    {
+        InitializeComponent();
+    }
 }
