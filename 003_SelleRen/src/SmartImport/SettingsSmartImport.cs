@@ -237,9 +237,15 @@ namespace SelleRen.SmartImport
                     break;
                 case TypeImportFile.Text:
                     IsVisibleSeparator = true;
+                    IsVisibleEncodingFile = true;
                     TypeTable = "Выберите таблицу с данными: ";
                     break;
             }
+        }
+
+        partial void OnSelectedEncodingFileChanged(EncodingFileViewModel value)
+        {
+            UpdateSeparatedData();
         }
 
         partial void OnSelectedSeparatorTablesChanged(SeparatorFileViewModel? value)
