@@ -1,51 +1,44 @@
-using CommunityToolkit.Mvvm.ComponentModel;
+using SelleRen;
 using System;
-using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace SOLBELIA.ViewModels
 {
     /// <summary>
-    /// Поиск АЭП.
+    /// Поиск АЭП: each pass plays every listed frequency on the sound card and puts the level with
+    /// the tone on, the noise with it off and their difference (dB(µV)) into the results table.
     /// </summary>
-    public partial class FindAepViewModel : ObservableObject
+    public partial class FindAepViewModel : AepViewModelBase
     {
-        /// <summary>
-        /// Кнопки пуска и остановки.
-        /// </summary>
-        public ButtonsStartStopViewModel ButtonsStartStop { get; } = new ButtonsStartStopViewModel();
-
-        /// <summary>
-        /// Saves the list of test frequencies (Hz).
-        /// </summary>
-        public Action<List<double>> SaveListLF { get; set; }
-
-        /// <summary>
-        /// Loads the list of test frequencies (Hz).
-        /// </summary>
-        public Func<List<double>> LoadListLF { get; set; }
-
-        /// <summary>
-        /// Starts the method.
-        /// </summary>
-        public Task StartAsync()
+        public FindAepViewModel()
         {
-            return Task.CompletedTask;
+            Results.AddColumn("frequency", "Частота, Гц").AllowEditing = false;
+            Results.AddColumn("level", "Уровень, дБ(мкВ)").AllowEditing = false;
+            Results.AddColumn("noise", "Шум, дБ(мкВ)").AllowEditing = false;
+            Results.AddColumn("difference", "Разность, дБ").AllowEditing = false;
         }
 
         /// <summary>
-        /// Stops the method.
+        /// Results of the last pass: frequency, level, noise, difference.
         /// </summary>
-        public Task StopAsync()
+        public TableDataViewModel Results { get; } = new TableDataViewModel();
+
+        protected override async Task PassAsync(CancellationToken token)
         {
-            return Task.CompletedTask;
+            Results.DataTable.Rows.Clear();
+            foreach (double frequency in Frequencies)
+            {
+                if (await MeasureAsync(frequency, token) is not { } result) return;
+                Results.DataTable.Rows.Add(frequency, Math.Round(result.Level, 2), Math.Round(result.Noise, 2),
+                    Math.Round(result.Level - result.Noise, 2));
+            }
         }
 
-        /// <summary>
-        /// Clears the results of the method.
-        /// </summary>
-        public void Reset()
+        public override void Reset()
         {
+            base.Reset();
+            Results.DataTable.Rows.Clear();
         }
     }
 }

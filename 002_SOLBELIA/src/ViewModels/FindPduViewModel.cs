@@ -1,39 +1,60 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using GarlaRel;
+using ParnasAdcDac;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace SOLBELIA.ViewModels
 {
     /// <summary>
-    /// Поиск ПДУ.
+    /// Поиск ПДУ: while the generator (GeneratorsView) plays, each pass finds the largest line of
+    /// the spectrum (dB(mW)) and puts a marker on it.
     /// </summary>
-    public partial class FindPduViewModel : ObservableObject
+    public partial class FindPduViewModel : MethodViewModelBase
     {
         /// <summary>
-        /// Кнопки пуска и остановки.
+        /// Frequency of the largest line found by the last pass, Hz.
         /// </summary>
-        public ButtonsStartStopViewModel ButtonsStartStop { get; } = new ButtonsStartStopViewModel();
+        [ObservableProperty] double? _peakFrequency;
 
         /// <summary>
-        /// Starts the method.
+        /// Level of that line.
         /// </summary>
-        public Task StartAsync()
+        [ObservableProperty] double? _peakLevel;
+
+        /// <summary>
+        /// Unit of <see cref="PeakLevel"/>.
+        /// </summary>
+        [ObservableProperty] string _unitName = "";
+
+        /// <summary>
+        /// The marker on the largest line; on the chart from the first pass on.
+        /// </summary>
+        public MarkerSpectrumViewModel PeakMarker { get; } = new MarkerSpectrumViewModel("ПДУ", 0);
+
+        protected override async Task PassAsync(CancellationToken token)
         {
-            return Task.CompletedTask;
+            if (AdcDac is not AdcDacBase adcDac) return;
+            SpectrumEventArgs spectrum = await adcDac.WaitSpectrumAsync(token);
+            // The first bin (DC) is no line.
+            int peak = 1;
+            for (int i = 2; i < spectrum.Values.Length; i++)
+            {
+                if (spectrum.Values[i] > spectrum.Values[peak]) peak = i;
+            }
+            PeakFrequency = spectrum.StartFrequency + peak * spectrum.BinWidth;
+            PeakLevel = spectrum.Values[peak];
+            UnitName = spectrum.Unit.Name;
+            if (!Markers.Contains(PeakMarker)) Markers.Add(PeakMarker);
+            PeakMarker.Position = PeakFrequency.Value;
         }
 
-        /// <summary>
-        /// Stops the method.
-        /// </summary>
-        public Task StopAsync()
+        public override void Reset()
         {
-            return Task.CompletedTask;
-        }
-
-        /// <summary>
-        /// Clears the results of the method.
-        /// </summary>
-        public void Reset()
-        {
+            base.Reset();
+            Markers.Clear();
+            PeakFrequency = null;
+            PeakLevel = null;
         }
     }
 }

@@ -1,24 +1,25 @@
+using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
-using System;
-using System.Collections.Generic;
+using GarlaRel;
+using System.Collections.ObjectModel;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace SOLBELIA.ViewModels
 {
     /// <summary>
-    /// Исследования АЭП.
+    /// Исследования АЭП: each pass plays every listed frequency on the sound card; the levels with
+    /// the tone on and off (dB(µV)) are drawn as two curves over frequency.
     /// </summary>
-    public partial class ResearchAEPViewModel : ObservableObject
+    public partial class ResearchAEPViewModel : AepViewModelBase
     {
-        /// <summary>
-        /// Saves the list of test frequencies (Hz).
-        /// </summary>
-        public Action<List<double>> SaveListLF { get; set; }
-
-        /// <summary>
-        /// Loads the list of test frequencies (Hz).
-        /// </summary>
-        public Func<List<double>> LoadListLF { get; set; }
+        public ResearchAEPViewModel()
+        {
+            Level = new SeriesResultsViewModel("Уровень", TypeVerticalAxis.Left, Colors.Red);
+            Noise = new SeriesResultsViewModel("Шум", TypeVerticalAxis.Left, Colors.Gray);
+            Results = new ObservableCollection<SeriesResultsViewModel> { Level, Noise };
+            ButtonsStartStop.PropertyChanged += (s, a) => IsAutoSet = ButtonsStartStop.IsRun;
+        }
 
         /// <summary>
         /// True while the automatic measurement runs.
@@ -26,26 +27,37 @@ namespace SOLBELIA.ViewModels
         [ObservableProperty] bool _isAutoSet;
 
         /// <summary>
-        /// Starts the method.
+        /// The curves of ChartResults.
         /// </summary>
-        public Task StartAsync()
-        {
-            return Task.CompletedTask;
-        }
+        public ObservableCollection<SeriesResultsViewModel> Results { get; }
 
         /// <summary>
-        /// Stops the method.
+        /// Level with the tone on, over frequency.
         /// </summary>
-        public Task StopAsync()
-        {
-            return Task.CompletedTask;
-        }
+        public SeriesResultsViewModel Level { get; }
 
         /// <summary>
-        /// Clears the results of the method.
+        /// Level with the tone off, over frequency.
         /// </summary>
-        public void Reset()
+        public SeriesResultsViewModel Noise { get; }
+
+        protected override async Task PassAsync(CancellationToken token)
         {
+            Level.Clear();
+            Noise.Clear();
+            foreach (double frequency in Frequencies)
+            {
+                if (await MeasureAsync(frequency, token) is not { } result) return;
+                Level.Add(frequency, result.Level);
+                Noise.Add(frequency, result.Noise);
+            }
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+            Level.Clear();
+            Noise.Clear();
         }
     }
 }

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using GarlaRel;
 
 namespace SOLBELIA.Tabs;
 
@@ -7,4 +8,13 @@ namespace SOLBELIA.Tabs;
 /// </summary>
 public partial class TabResearchALfPemin : UserControl
 {
+    public TabResearchALfPemin()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Живой спектр метода.
+    /// </summary>
+    public ChartSpectrumView Chart => chart;
 }
