@@ -411,7 +411,7 @@ namespace SOLBELIA.ViewModels
                     await FindPDU.StopAsync();
                     FindPDU.Reset();                   
                     if (ManagerAdcDac.Selected is not null)
-                        ManagerAdcDac.Selected.InputUnitMeasure = UnitMeasure.dB_mkV;
+                        ManagerAdcDac.Selected.InputUnitMeasure = UnitMeasure.dB_mW;
                     FindPDU.StartAsync();
                 }
             }
