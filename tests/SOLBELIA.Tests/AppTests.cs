@@ -101,4 +101,21 @@ public class AppTests
 
         Assert.Equal(1.5, new MainViewModel().SettingsInterfaceView.Scale);
     }
+
+    [AvaloniaFact]
+    public async Task Settings_open_on_the_interface_page_with_the_generator_page()
+    {
+        List<Window> windows = new();
+        using IDisposable opened = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => windows.Add(w));
+        MainViewModel viewModel = new MainViewModel();
+        Task shown = viewModel.TabSettingsSelectedCommand.ExecuteAsync(null);
+        MainSettingsView settings = await WaitFor(() => windows.OfType<MessageBoxWindow>().LastOrDefault(w => w.IsVisible)
+            ?.GetLogicalDescendants().OfType<MainSettingsView>().FirstOrDefault());
+        Assert.Equal(["Интерфейс", "Генератор", "Микрофон", "Вибродатчик"], settings.AllSettings.Select(s => s.Header));
+        Assert.Same(viewModel.SettingsInterfaceView, settings.SelectedSetting!.View);
+        Control generatorPage = settings.AllSettings[1].View;
+        Assert.Same(viewModel.ManagerGenerators, generatorPage.GetLogicalDescendants().OfType<ObdeTra.SettingsRefClockGeneratorView>().Single().DataContext);
+        ((Window)TopLevel.GetTopLevel(settings)!).Close();
+        await shown;
+    }
 }
