@@ -83,13 +83,13 @@ namespace SOLBELIA.ViewModels
         protected abstract Task PassAsync(CancellationToken token);
 
         /// <summary>
-        /// A spectrum read wholly after the call: the block being read is dropped, so a change of
-        /// the test signal made just before is in all of it.
+        /// A spectrum read wholly after the call, so a change of the test signal made just before
+        /// is in all of it: the block being read at the call is passed over.
         /// </summary>
-        protected static Task<SpectrumEventArgs> ReadFreshSpectrumAsync(AdcDacBase adcDac, CancellationToken token)
+        protected static async Task<SpectrumEventArgs> ReadFreshSpectrumAsync(AdcDacBase adcDac, CancellationToken token)
         {
-            adcDac.Reset();
-            return adcDac.WaitSpectrumAsync(token);
+            await adcDac.WaitSpectrumAsync(token);
+            return await adcDac.WaitSpectrumAsync(token);
         }
 
         void SetReading(AdcDacBase? value)
