@@ -37,13 +37,6 @@ namespace SOLBELIA.ViewModels
         }
 
         /// <summary>
-        /// A panel whose passes do nothing (until the method supplies its pass).
-        /// </summary>
-        public ButtonsStartStopViewModel() : this(token => Task.CompletedTask)
-        {
-        }
-
-        /// <summary>
         /// Makes one pass.
         /// </summary>
         [RelayCommand]
