@@ -30,6 +30,8 @@ public partial class MessageBoxWindow : Window
         buttonCancel.IsVisible = buttons == TypeButtonsMessageBox.OkCancel;
         buttonYes.IsVisible = buttonNo.IsVisible = buttons == TypeButtonsMessageBox.YesNo;
         buttonClose.IsVisible = buttons == TypeButtonsMessageBox.Close;
+        // The shown control is handed back when the window closes, so it can be shown again.
+        Closed += (_, _) => contentHost.Content = null;
     }
 
     /// <summary>

@@ -43,7 +43,8 @@ public class NoiseMeterTests
     public async Task Meter_tab_reads_a_tone_in_octave_bands_for_microphone_and_vibration_sensor()
     {
         MainViewModel viewModel = new MainViewModel();
-        viewModel.SetMethodsInLicense(TypeSolbeLia.SolbeLia, Enum.GetValues<TypeMethodLF>());
+        // The demo variant: the method view models stay null, and the lock must still hold.
+        viewModel.SetMethodsInLicense(TypeSolbeLia.SolbeLia_IS, Enum.GetValues<TypeMethodLF>());
         viewModel.ManagerAdcDac.DeviceInit<Ni4461>(false);
         Window window = new Window { Content = new MainView(), DataContext = viewModel, Width = 1400, Height = 900 };
         window.Show();

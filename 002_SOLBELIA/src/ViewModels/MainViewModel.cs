@@ -455,8 +455,6 @@ namespace SOLBELIA.ViewModels
             settingsCalibrationVibrationSensorView.DataContext = ManagerAdcDac;
             // The dialog always opens on the interface page.
             mainSettingsView.SelectedSetting = settingsInterface;
-            // The dialog of the last opening still holds the view; it is freed for the new one.
-            if (mainSettingsView.Parent is ContentControl lastHost) lastHost.Content = null;
             await PelvizaBaseControls.MessageBox.MessageBoxWindow.ShowPanel(
                 mainSettingsView, "Настройки", PelvizaBaseControls.MessageBox.TypeButtonsMessageBox.Close,
                 1000, 800, true);
