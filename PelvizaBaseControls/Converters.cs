@@ -66,17 +66,10 @@ public class ColorOpacityConverter : IValueConverter
 {
     public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
-        Color? color = value switch
-        {
-            Color c => c,
-            ISolidColorBrush brush => brush.Color,
-            _ => null
-        };
-        if (color is not Color source)
+        if (value is not Color source)
             return AvaloniaProperty.UnsetValue;
         double percent = Math.Clamp(ConverterParameter.ToDouble(parameter, 50), 0, 100);
-        Color result = Color.FromArgb((byte)Math.Round(source.A * percent / 100), source.R, source.G, source.B);
-        return typeof(IBrush).IsAssignableFrom(targetType) ? new SolidColorBrush(result) : result;
+        return Color.FromArgb((byte)Math.Round(source.A * percent / 100), source.R, source.G, source.B);
     }
 
     public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
@@ -101,19 +94,13 @@ public class ValueFrequencyConverter : IValueConverter
 }
 
 /// <summary>
-/// A readable text colour for a fill: black on light colours, white on dark ones.
+/// A readable text colour for a fill brush: black on light colours, white on dark ones.
 /// </summary>
 public class ColorTextConverter : IValueConverter
 {
     public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
-        Color? color = value switch
-        {
-            Color c => c,
-            ISolidColorBrush brush => brush.Color,
-            _ => null
-        };
-        if (color is not Color fill)
+        if (value is not ISolidColorBrush { Color: var fill })
             return Brushes.Black;
         double luminance = (0.299 * fill.R + 0.587 * fill.G + 0.114 * fill.B) / 255;
         return luminance > 0.5 ? Brushes.Black : Brushes.White;
