@@ -9,12 +9,12 @@ namespace PelvizaBaseControls;
 
 /// <summary>
 /// The program's settings: named sections of key/value pairs kept in one file
-/// (<see cref="FileName"/> under <see cref="ConfigsDirectory"/>). A new MainConfig reads the
+/// (config.xml under <see cref="ConfigsDirectory"/>). A new MainConfig reads the
 /// values saved before; every <see cref="SectionMainConfig.SetValue"/> saves the file at once.
 /// </summary>
 public class MainConfig
 {
-    public const string FileName = "config.xml";
+    private const string FileName = "config.xml";
 
     /// <summary>
     /// Folder of the settings files. Defaults to the user's application-data folder, in a
@@ -25,9 +25,7 @@ public class MainConfig
         Assembly.GetEntryAssembly()?.GetName().Name ?? "PelvizaBaseControls");
 
     private readonly string path;
-    private readonly object sync = new();
-
-    internal object Sync => sync;
+    internal object Sync { get; } = new();
     private readonly Dictionary<string, SectionMainConfig> sections = new();
 
     public MainConfig()
@@ -56,7 +54,7 @@ public class MainConfig
     /// </summary>
     public SectionMainConfig AddSection(string name)
     {
-        lock (sync)
+        lock (Sync)
         {
             if (!sections.TryGetValue(name, out SectionMainConfig? section))
             {
@@ -69,7 +67,7 @@ public class MainConfig
 
     internal void Save()
     {
-        lock (sync)
+        lock (Sync)
         {
             XElement root = new("config", sections.Select(s => new XElement("section",
                 new XAttribute("name", s.Key),

@@ -12,14 +12,14 @@ namespace PelvizaBaseControls;
 public static class SaveTools
 {
     /// <summary>Longest side of a saved image, in pixels.</summary>
-    public const int MaximumImageSize = 8000;
+    private const int MaximumImageSize = 8000;
 
     /// <summary>
     /// Asks for a PNG file name (suggesting fileName) and saves the control's picture there.
     /// dpi is the image resolution in dots per inch: 96 gives the size on screen, 500 about five
     /// times as many pixels per side; it is lowered so that no side exceeds MaximumImageSize.
     /// </summary>
-    public static async Task ShowSaveControlDialogWindow(Control control, string fileName, int dpi = 96)
+    public static async Task ShowSaveControlDialogWindow(Control control, string fileName, int dpi)
     {
         string? path = await FileTools.ShowSaveDialogWindow("Сохранить изображение", ["png"], fileName);
         if (path == null)
@@ -27,7 +27,7 @@ public static class SaveTools
         SaveControl(control, path, dpi);
     }
 
-    internal static void SaveControl(Control control, string path, int dpi)
+    private static void SaveControl(Control control, string path, int dpi)
     {
         Size size = control.Bounds.Size;
         if (size.Width < 1 || size.Height < 1)
