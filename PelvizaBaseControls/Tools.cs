@@ -31,7 +31,7 @@ public static class Tools
                 try
                 {
                     result = convertible.ToDouble(CultureInfo.InvariantCulture);
-                    return !double.IsNaN(result);
+                    return double.IsFinite(result);
                 }
                 catch (Exception)
                 {
