@@ -285,7 +285,7 @@ public partial class TableDataView : UserControl
         {
             if (DataContext is TableDataViewModel viewModel)
             {
-                DataTable? table = await viewModel.SmartImportToDataTable(fileStream);
+                DataTable table = await viewModel.SmartImportToDataTable(fileStream);
                 // A null table means the dialog was cancelled: nothing is imported.
                 if (table == null)
                     return;
