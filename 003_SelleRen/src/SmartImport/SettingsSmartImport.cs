@@ -264,13 +264,11 @@ namespace SelleRen.SmartImport
         }
 
         /// <summary>
-        /// Separator changes re-parse only the text-based sources, then select the rebuilt table at
-        /// the same position. For other types, the table list is left untouched.
+        /// Separator and encoding changes re-parse only the text-based sources, then select the
+        /// rebuilt table at the same position. For other types, the table list is left untouched.
         /// </summary>
         private void UpdateSeparatedData()
         {
-            if (TypeFile != TypeImportFile.Text && TypeFile != TypeImportFile.Clipboard)
-                return;
             int indexSelect = SelectedTableFromFile == null ? 0 : TablesFromFile.IndexOf(SelectedTableFromFile);
             if (TypeFile == TypeImportFile.Text)
             {
