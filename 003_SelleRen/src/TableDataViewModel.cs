@@ -345,8 +345,8 @@ public partial class TableDataViewModel : ObservableObject
                                     if (data.Rows[i].ItemArray[j].ValueToDouble(out double value))
                                         DataTable.Rows[indexRow].SetField(Columns[IndexColumnsWithoutHide].DataTableColumn, value);
                                 }
-                                // A value that does not parse leaves a Double cell empty; other
-                                // columns take the raw value, and a failing write is swallowed.
+                                // A value that does not parse leaves a Double cell empty. Columns of
+                                // neither kind take the raw value, and a failing write is swallowed.
                                 else if (Columns[IndexColumnsWithoutHide].TypeColumn == TypeCustomColumn.ListObject)
                                 {
                                     object v = await Columns[IndexColumnsWithoutHide].CheckImportObject(data.Rows[i].ItemArray[j]);
