@@ -86,11 +86,11 @@ public class ChartTests
     public void SpanStrip_GivenByPositionAndSpan_IsVisibleOnTheAxis()
     {
         ChartSpectrumView chart = ShowSpectrum(0, 200, out Window window);
-        SpanMarkerSpectrumViewModel strip = new(100, 20);
-        chart.SpanMarkers.Add(strip);
+        chart.SpanMarkers.Add(new SpanMarkerSpectrumViewModel(100, 20));
         Dispatcher.UIThread.RunJobs();
 
-        Assert.Equal((90.0, 110.0), (strip.Left, strip.Right));
+        Strip strip = Assert.Single(chart.FindControl<CartesianChart>("cartesianChart")!.AxesX[0].Strips);
+        Assert.Equal((90.0, 110.0), (strip.AxisValue1, strip.AxisValue2));
         Assert.NotEqual(0, strip.Color.A);
         window.Close();
     }
