@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Eremex.AvaloniaUI.Controls.DataGrid;
@@ -35,10 +39,10 @@ public class TableDataTests : IDisposable
 
     /// <summary>
     /// Imports the file as ImportData does: the smart-import dialog is shown, edited by
-    /// <paramref name="edit"/> and closed with OK (or Cancel), and its table is applied.
+    /// <paramref name="edit"/> and closed with OK, and its table is applied.
     /// </summary>
-    private static async Task<DataTable?> ImportThroughDialog(TableDataViewModel vm, string path,
-        Action<SettingsSmartImport>? edit = null, bool ok = true)
+    private static async Task ImportThroughDialog(TableDataViewModel vm, string path,
+        Action<SettingsSmartImport>? edit = null)
     {
         MessageBoxWindow? window = null;
         using IDisposable sub = Control.LoadedEvent.AddClassHandler<MessageBoxWindow>((w, _) => window = w);
@@ -49,11 +53,8 @@ public class TableDataTests : IDisposable
         SettingsSmartImport settings = (SettingsSmartImport)window!.GetVisualDescendants()
             .OfType<SettingsSmartImportView>().First().DataContext!;
         edit?.Invoke(settings);
-        window.FindControl<Button>(ok ? "buttonOk" : "buttonCancel")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        DataTable? table = await task;
-        if (table != null)
-            Assert.True(await vm.SetDataTable(table));
-        return table;
+        window.FindControl<Button>("buttonOk")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.True(await vm.SetDataTable(await task));
     }
 
     private static void AssertRows(TableDataViewModel vm, params double[][] rows)
@@ -124,14 +125,27 @@ public class TableDataTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task CancelledDialog_ImportsNothing()
+    public async Task DroppedFile_CancelledDialog_ImportsNothingAndShowsNoError()
     {
         string path = Path.Combine(dir, "data.txt");
         File.WriteAllText(path, "1\t2\n");
         TableDataViewModel vm = NewTable();
+        TableDataView view = new() { DataContext = vm };
+        Window window = new() { Content = view, Width = 600, Height = 400 };
+        window.Show();
+        List<MessageBoxWindow> boxes = [];
+        using IDisposable sub = Control.LoadedEvent.AddClassHandler<MessageBoxWindow>((w, _) => boxes.Add(w));
+        DataTransfer files = new();
+        files.Add(DataTransferItem.CreateFile(await window.StorageProvider.TryGetFileFromPathAsync(path)));
 
-        Assert.Null(await ImportThroughDialog(vm, path, ok: false));
+        view.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, files, view, new Point(), KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+        Assert.Single(boxes).FindControl<Button>("buttonCancel")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Single(boxes); // no import error follows the import dialog
         Assert.Equal(1, vm.Count);
+        window.Close();
     }
 
     [Fact]
