@@ -12,12 +12,6 @@ namespace ParnasAdcDac
             Name = "ADLINK 9527L";
         }
 
-        public override IEnumerable<LimitRange> OutputLimitRangeList { get; } = new[]
-        {
-            new LimitRange { Name = "±1 В", Minimum = -1, Maximum = 1 },
-            new LimitRange { Name = "±10 В", Minimum = -10, Maximum = 10 },
-        };
-
         protected override double MaxSampleRate => 216000;
 
         protected override IReadOnlyList<string> FindSerialNumbers() => new[] { "9527L0001" };

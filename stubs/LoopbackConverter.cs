@@ -23,6 +23,13 @@ namespace ParnasAdcDac
         private double outputRate;
         private double outputStart;
 
+        /// <summary>Both devices output in the ±1 V and ±10 V ranges.</summary>
+        public override IEnumerable<LimitRange> OutputLimitRangeList { get; } = new[]
+        {
+            new LimitRange { Name = "±1 В", Minimum = -1, Maximum = 1 },
+            new LimitRange { Name = "±10 В", Minimum = -10, Maximum = 10 },
+        };
+
         protected override void Open()
         {
             time = 0;

@@ -12,12 +12,6 @@ namespace ParnasAdcDac
             Name = "NI USB-4461";
         }
 
-        public override IEnumerable<LimitRange> OutputLimitRangeList { get; } = new[]
-        {
-            new LimitRange { Name = "±1 В", Minimum = -1, Maximum = 1 },
-            new LimitRange { Name = "±10 В", Minimum = -10, Maximum = 10 },
-        };
-
         protected override double MaxSampleRate => 204800;
 
         protected override IReadOnlyList<string> FindSerialNumbers() => new[] { "1A2B3C4" };
