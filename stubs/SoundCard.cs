@@ -13,7 +13,7 @@ namespace PelriLix
     public static class SoundCard
     {
         /// <summary>Full scale of the output, V peak.</summary>
-        public const double FullScale = 1.0;
+        private const double FullScale = 1.0;
 
         private static readonly string[] devices = { "Звуковая карта" };
         private static readonly object sync = new object();

@@ -29,7 +29,7 @@ public static class Program
 
 public class Server
 {
-    public const string Identity = "Stanford Research Systems,SG384,s/n000001,ver1.00";
+    private const string Identity = "Stanford Research Systems,SG384,s/n000001,ver1.00";
 
     /// <summary>Kept values by command name in upper case.</summary>
     public ConcurrentDictionary<string, string> Values { get; } = new();
