@@ -54,7 +54,10 @@ namespace ParnasAdcDac
         private CancellationTokenSource? readCancel;
         private Task readTask = Task.CompletedTask;
         private int resetCount;
-        private TaskCompletionSource<SpectrumEventArgs> nextSpectrum = NewWaiter();
+        /// <summary>Number of blocks whose reading has begun; guarded by <see cref="waiters"/>.</summary>
+        private long blocksBegun;
+        /// <summary>The callers of <see cref="WaitSpectrumAsync"/> and the first block each may take.</summary>
+        private readonly List<(long FirstBlock, TaskCompletionSource<SpectrumEventArgs> Waiter)> waiters = new();
 
         /// <summary>Raised on the reading thread for each block.</summary>
         public event EventHandler<SpectrumEventArgs>? SpectrumReceived;
@@ -119,8 +122,19 @@ namespace ParnasAdcDac
             LastSpectrum = null;
         }
 
-        /// <summary>The next spectrum after the call.</summary>
-        public Task<SpectrumEventArgs> WaitSpectrumAsync(CancellationToken token = default) => nextSpectrum.Task.WaitAsync(token);
+        /// <summary>
+        /// The first spectrum of a block whose reading began after the call, so a change of the
+        /// input made just before is in all of it; the block being read at the call is passed over.
+        /// </summary>
+        public Task<SpectrumEventArgs> WaitSpectrumAsync(CancellationToken token = default)
+        {
+            TaskCompletionSource<SpectrumEventArgs> waiter = new(TaskCreationOptions.RunContinuationsAsynchronously);
+            lock (waiters)
+            {
+                waiters.Add((blocksBegun + 1, waiter));
+            }
+            return waiter.Task.WaitAsync(token);
+        }
 
         private double CurrentSampleRate => IsAutoSampleRate ? MaxSampleRate : SampleRate;
 
@@ -133,6 +147,11 @@ namespace ParnasAdcDac
                 double rate = CurrentSampleRate;
                 int count = CurrentBlockLength;
                 int reset = resetCount;
+                long block;
+                lock (waiters)
+                {
+                    block = ++blocksBegun;
+                }
                 double[] samples;
                 try
                 {
@@ -148,12 +167,13 @@ namespace ParnasAdcDac
                 SpectrumEventArgs spectrum = SpectrumEventArgs.FromSamples(samples, rate, InputUnitMeasure);
                 LastSpectrum = spectrum;
                 SpectrumReceived?.Invoke(this, spectrum);
-                Interlocked.Exchange(ref nextSpectrum, NewWaiter()).SetResult(spectrum);
+                lock (waiters)
+                {
+                    // The callers whose first block this is or was; their continuations run asynchronously, not under the lock.
+                    waiters.RemoveAll(w => w.FirstBlock <= block && w.Waiter.TrySetResult(spectrum));
+                }
             }
         }
-
-        private static TaskCompletionSource<SpectrumEventArgs> NewWaiter() =>
-            new TaskCompletionSource<SpectrumEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
         #endregion
 
         #region Output
@@ -244,7 +264,6 @@ namespace ParnasAdcDac
             StartReadAsync();
             try
             {
-                await WaitSpectrumAsync();
                 SpectrumEventArgs spectrum = await WaitSpectrumAsync();
                 return spectrum.Rms.Skip(1).Max();
             }

@@ -25,6 +25,25 @@ public class ConverterTests
         protected override void WriteStop() { }
     }
 
+    /// <summary>
+    /// A converter whose input is a steady level taken as the reading of a block begins; the block
+    /// ends when the test lets it.
+    /// </summary>
+    private class SteppedConverter : AbsentConverter
+    {
+        public double Level;
+        public readonly SemaphoreSlim BlockBegun = new SemaphoreSlim(0);
+        public readonly SemaphoreSlim BlockEnd = new SemaphoreSlim(0);
+
+        protected override async Task<double[]> ReadAsync(int count, double sampleRate, CancellationToken token)
+        {
+            double[] samples = Enumerable.Repeat(Level, count).ToArray();
+            BlockBegun.Release();
+            await BlockEnd.WaitAsync(token);
+            return samples;
+        }
+    }
+
     private static AdcDacBase StartNi4461(ManagerAdcDac manager)
     {
         manager.DeviceInit<Ni4461>();
@@ -34,11 +53,8 @@ public class ConverterTests
     }
 
     /// <summary>A spectrum from a block read wholly after the settings were made.</summary>
-    private static async Task<SpectrumEventArgs> NextSpectrumAsync(AdcDacBase adc)
-    {
-        await adc.WaitSpectrumAsync();
-        return await adc.WaitSpectrumAsync().WaitAsync(TimeSpan.FromSeconds(10));
-    }
+    private static Task<SpectrumEventArgs> NextSpectrumAsync(AdcDacBase adc) =>
+        adc.WaitSpectrumAsync().WaitAsync(TimeSpan.FromSeconds(10));
 
     private static int Peak(SpectrumEventArgs s) => Array.IndexOf(s.Rms, s.Rms.Skip(1).Max());
 
@@ -142,6 +158,21 @@ public class ConverterTests
         next.DeviceInit<Ni4461>();
         Assert.Equal(adc.SensitivityMicrophone, next.Selected!.SensitivityMicrophone);
         next.Release();
+    }
+
+    [Fact]
+    public async Task WaitSpectrum_PassesOverTheBlockBeingReadAtTheCall()
+    {
+        var adc = new SteppedConverter();
+        adc.StartReadAsync();
+        await adc.BlockBegun.WaitAsync();
+        adc.Level = 1;
+        Task<SpectrumEventArgs> wait = adc.WaitSpectrumAsync();
+        adc.BlockEnd.Release();
+        await adc.BlockBegun.WaitAsync();
+        adc.BlockEnd.Release();
+        Assert.Equal(1, (await wait.WaitAsync(TimeSpan.FromSeconds(10))).Rms[0], 1e-9);
+        await adc.StopReadAsync();
     }
 
     [Fact]

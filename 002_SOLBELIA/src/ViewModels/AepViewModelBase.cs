@@ -1,3 +1,4 @@
+using ParnasAdcDac;
 using PelriLix;
 using PelvizaBaseControls;
 using SelleRen;
@@ -106,19 +107,19 @@ namespace SOLBELIA.ViewModels
         protected async Task<(double Level, double Noise)?> MeasureAsync(double frequency, CancellationToken token)
         {
             AudioGenerator? generator = Main.ManagerAudio.SelectedGenerator;
-            if (AdcDac is null || generator is null) return null;
+            if (AdcDac is not AdcDacBase adcDac || generator is null) return null;
             generator.Frequency = frequency;
             generator.Enable = true;
             double level;
             try
             {
-                level = (await ReadFreshSpectrumAsync(AdcDac, token)).GetValue(frequency);
+                level = (await adcDac.WaitSpectrumAsync(token)).GetValue(frequency);
             }
             finally
             {
                 generator.Enable = false;
             }
-            double noise = (await ReadFreshSpectrumAsync(AdcDac, token)).GetValue(frequency);
+            double noise = (await adcDac.WaitSpectrumAsync(token)).GetValue(frequency);
             return (level, noise);
         }
     }

@@ -35,7 +35,7 @@ namespace SOLBELIA.ViewModels
         protected override async Task PassAsync(CancellationToken token)
         {
             if (AdcDac is not AdcDacBase adcDac) return;
-            SpectrumEventArgs spectrum = await ReadFreshSpectrumAsync(adcDac, token);
+            SpectrumEventArgs spectrum = await adcDac.WaitSpectrumAsync(token);
             // The first bin (DC) is no line.
             int peak = 1;
             for (int i = 2; i < spectrum.Values.Length; i++)

@@ -82,16 +82,6 @@ namespace SOLBELIA.ViewModels
         /// </summary>
         protected abstract Task PassAsync(CancellationToken token);
 
-        /// <summary>
-        /// A spectrum read wholly after the call, so a change of the test signal made just before
-        /// is in all of it: the block being read at the call is passed over.
-        /// </summary>
-        protected static async Task<SpectrumEventArgs> ReadFreshSpectrumAsync(AdcDacBase adcDac, CancellationToken token)
-        {
-            await adcDac.WaitSpectrumAsync(token);
-            return await adcDac.WaitSpectrumAsync(token);
-        }
-
         void SetReading(AdcDacBase? value)
         {
             if (reading != null) reading.SpectrumReceived -= ReadingSpectrumReceived;

@@ -73,13 +73,13 @@ namespace SOLBELIA.ViewModels
             SpectrumEventArgs on;
             try
             {
-                on = await ReadFreshSpectrumAsync(adcDac, token);
+                on = await adcDac.WaitSpectrumAsync(token);
             }
             finally
             {
                 adcDac.EnableWrite = false;
             }
-            SpectrumEventArgs off = await ReadFreshSpectrumAsync(adcDac, token);
+            SpectrumEventArgs off = await adcDac.WaitSpectrumAsync(token);
             Signal.SetData(Points(on));
             Noise.SetData(Points(off));
             SignalLevel = on.GetValue(TestFrequency);
