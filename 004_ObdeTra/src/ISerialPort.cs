@@ -6,7 +6,6 @@ namespace ObdeTra;
 /// </summary>
 public interface ISerialPort
 {
-    string PortName { get; }
     /// <summary>
     /// Creates the port of that name; nothing is opened yet.
     /// </summary>

@@ -127,8 +127,7 @@ public class PeripheralTests
         public static readonly ConcurrentQueue<string> Written = new();
         private readonly Dictionary<string, string> values = [];
         private string reply = "";
-        public string PortName { get; private set; } = "";
-        public void Init(string portName) => PortName = portName;
+        public void Init(string portName) { }
         public string[] GetPortNames() => ["ttyTEST0"];
         public void SetBaudRate(double baudRate) { }
         public void SetWriteTimeout(double writeTimeout) { }
