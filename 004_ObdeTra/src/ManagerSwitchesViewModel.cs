@@ -22,8 +22,6 @@ public partial class ManagerSwitchesViewModel : ObservableObject
     /// <summary>Device type → switch type.</summary>
     private readonly Dictionary<Type, Type> switchTypes = [];
     private readonly bool isLockConnected;
-    private SectionMainConfig? config;
-    private const string nameSection = "switches";
 
     /// <param name="isLockConnected">A switch that connects is locked for the program.</param>
     public ManagerSwitchesViewModel(ManagerPeripheralDevice managerPeripheralDevice, bool isLockConnected)
@@ -42,9 +40,11 @@ public partial class ManagerSwitchesViewModel : ObservableObject
         switchTypes[new T().DeviceType] = typeof(T);
     }
 
+    /// <summary>
+    /// The switches keep no settings of their own.
+    /// </summary>
     public void SetConfig(MainConfig mainConfig)
     {
-        config = mainConfig.AddSection(nameSection);
     }
 
     /// <summary>
