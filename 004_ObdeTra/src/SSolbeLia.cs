@@ -25,7 +25,7 @@ public partial class SSolbeLia : ObservableObject
         Name = $"SolbeLia {Device.PortName}";
     }
 
-    public void Lock() => IsLock = Device?.SetParameters(commandLock, true) ?? false;
+    internal void Lock() => IsLock = Device?.SetParameters(commandLock, true) ?? false;
 
-    public void Unlock() => IsLock = Device?.SetParameters(commandLock, false) ?? false;
+    internal void Unlock() => IsLock = Device?.SetParameters(commandLock, false) ?? false;
 }
