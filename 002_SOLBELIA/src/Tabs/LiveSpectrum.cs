@@ -85,15 +85,29 @@ public sealed class LiveSpectrum
             chart.SetData(System.Array.Empty<double>());
             return;
         }
+        ShowSpectrum(chart, e, ref extent);
+    }
+
+    /// <summary>
+    /// Shows the spectrum on the chart. A frequency extent other than the last one shown (other
+    /// sample rate or resolution) shows the whole spectrum and becomes the limits of the scale, if any.
+    /// </summary>
+    internal static void ShowSpectrum(ChartSpectrumView chart, SpectrumEventArgs e, ref (double First, double Last) extent,
+        ScaleAxisX? scale = null)
+    {
         chart.Period = e.BinWidth;
         chart.OffsetX = e.StartFrequency;
         chart.UnitMeasureAxisY = e.Unit;
         chart.MarkersUnits = e.Unit.Name;
         double last = e.StartFrequency + (e.Values.Length - 1) * e.BinWidth;
-        // A new frequency extent (other sample rate or resolution) shows the whole spectrum.
         if (extent != (e.StartFrequency, last))
         {
             extent = (e.StartFrequency, last);
+            if (scale != null)
+            {
+                scale.Minimum = e.StartFrequency;
+                scale.Maximum = last;
+            }
             chart.LeftRange = e.StartFrequency;
             chart.RightRange = last;
         }

@@ -1,9 +1,7 @@
 using Avalonia.Controls;
-using Avalonia.Threading;
 using GarlaRel;
 using ParnasAdcDac;
 using SOLBELIA.ViewModels;
-using System;
 using System.ComponentModel;
 
 namespace SOLBELIA.Tabs;
@@ -14,21 +12,25 @@ namespace SOLBELIA.Tabs;
 public partial class TabSpectrumAnalyzerLF : UserControl
 {
     ManagerAdcDac? managerAdcDac;
-    AdcDacBase? adcDac;
     /// <summary>
-    /// The spectrum waiting to be drawn; one UI post at a time.
+    /// Follows the selected converter; its spectra are drawn.
     /// </summary>
-    SpectrumEventArgs? pending;
+    readonly SpectrumFollower adcDac;
+    /// <summary>
+    /// Frequency extent of the last spectrum drawn.
+    /// </summary>
+    (double First, double Last) extent;
 
     public TabSpectrumAnalyzerLF()
     {
         InitializeComponent();
+        adcDac = new SpectrumFollower(ShowSpectrum);
         DataContextChanged += (s, a) =>
         {
             if (managerAdcDac != null) managerAdcDac.PropertyChanged -= ManagerAdcDacPropertyChanged;
             managerAdcDac = (DataContext as MainViewModel)?.ManagerAdcDac;
             if (managerAdcDac != null) managerAdcDac.PropertyChanged += ManagerAdcDacPropertyChanged;
-            SetAdcDac(managerAdcDac?.Selected);
+            adcDac.Source = managerAdcDac?.Selected;
         };
     }
 
@@ -39,43 +41,11 @@ public partial class TabSpectrumAnalyzerLF : UserControl
 
     void ManagerAdcDacPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(ManagerAdcDac.Selected)) SetAdcDac(managerAdcDac?.Selected);
+        if (e.PropertyName == nameof(ManagerAdcDac.Selected)) adcDac.Source = managerAdcDac?.Selected;
     }
 
-    void SetAdcDac(AdcDacBase? value)
+    void ShowSpectrum(SpectrumEventArgs e)
     {
-        if (adcDac != null) adcDac.SpectrumReceived -= AdcDacSpectrumReceived;
-        adcDac = value;
-        if (adcDac != null) adcDac.SpectrumReceived += AdcDacSpectrumReceived;
-    }
-
-    /// <summary>
-    /// Raised on the reading thread: only the newest spectrum is drawn.
-    /// </summary>
-    void AdcDacSpectrumReceived(object? sender, SpectrumEventArgs e)
-    {
-        if (System.Threading.Interlocked.Exchange(ref pending, e) == null)
-        {
-            Dispatcher.UIThread.Post(() => ShowSpectrum(System.Threading.Interlocked.Exchange(ref pending, null)));
-        }
-    }
-
-    void ShowSpectrum(SpectrumEventArgs? e)
-    {
-        if (e == null || e.Values.Length == 0) return;
-        chart.Period = e.BinWidth;
-        chart.OffsetX = e.StartFrequency;
-        chart.UnitMeasureAxisY = e.Unit;
-        chart.MarkersUnits = e.Unit.Name;
-        double last = e.StartFrequency + (e.Values.Length - 1) * e.BinWidth;
-        // A new frequency extent (other sample rate or resolution) shows the whole spectrum.
-        if (scaleAxisX.Minimum != e.StartFrequency || scaleAxisX.Maximum != last)
-        {
-            scaleAxisX.Minimum = e.StartFrequency;
-            scaleAxisX.Maximum = last;
-            chart.LeftRange = e.StartFrequency;
-            chart.RightRange = last;
-        }
-        chart.SetData(e.Values);
+        if (e.Values.Length > 0) LiveSpectrum.ShowSpectrum(chart, e, ref extent, scaleAxisX);
     }
 }

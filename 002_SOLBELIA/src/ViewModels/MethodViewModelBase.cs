@@ -1,4 +1,3 @@
-using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using GarlaRel;
 using ParnasAdcDac;
@@ -18,15 +17,15 @@ namespace SOLBELIA.ViewModels
         /// The program view model that created the method (its managers and converter).
         /// </summary>
         protected readonly MainViewModel Main = MainViewModel.Instance;
-        AdcDacBase? reading;
         /// <summary>
-        /// The spectrum waiting to be shown; one UI post at a time.
+        /// The converter read while the method's tab is open; its spectra become <see cref="Spectrum"/>.
         /// </summary>
-        SpectrumEventArgs? pending;
+        readonly SpectrumFollower reading;
 
         protected MethodViewModelBase()
         {
             ButtonsStartStop = new ButtonsStartStopViewModel(PassAsync);
+            reading = new SpectrumFollower(e => Spectrum = e);
         }
 
         /// <summary>
@@ -54,9 +53,9 @@ namespace SOLBELIA.ViewModels
         /// </summary>
         public virtual Task StartAsync()
         {
-            SetReading(AdcDac);
+            reading.Source = AdcDac;
             // Not awaited: the reading goes on until the tab is left.
-            reading?.StartReadAsync();
+            reading.Source?.StartReadAsync();
             return Task.CompletedTask;
         }
 
@@ -66,7 +65,7 @@ namespace SOLBELIA.ViewModels
         public virtual async Task StopAsync()
         {
             await ButtonsStartStop.StopAsync();
-            SetReading(null);
+            reading.Source = null;
         }
 
         /// <summary>
@@ -81,27 +80,5 @@ namespace SOLBELIA.ViewModels
         /// One measurement pass of the method.
         /// </summary>
         protected abstract Task PassAsync(CancellationToken token);
-
-        void SetReading(AdcDacBase? value)
-        {
-            if (reading != null) reading.SpectrumReceived -= ReadingSpectrumReceived;
-            reading = value;
-            if (reading != null) reading.SpectrumReceived += ReadingSpectrumReceived;
-        }
-
-        /// <summary>
-        /// Raised on the reading thread: only the newest spectrum is shown.
-        /// </summary>
-        void ReadingSpectrumReceived(object? sender, SpectrumEventArgs e)
-        {
-            if (Interlocked.Exchange(ref pending, e) == null)
-            {
-                Dispatcher.UIThread.Post(() =>
-                {
-                    SpectrumEventArgs? next = Interlocked.Exchange(ref pending, null);
-                    if (next != null && sender == reading) Spectrum = next;
-                });
-            }
-        }
     }
 }
