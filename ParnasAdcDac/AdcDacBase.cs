@@ -231,7 +231,7 @@ namespace ParnasAdcDac
             IsCalibrationMicrophone = true;
             try
             {
-                SensitivityMicrophone = await MeasureLargestLineAsync() * 1000 / CalibratorPressure;
+                SensitivityMicrophone = await MeasureSensitivityAsync(CalibratorPressure);
             }
             finally
             {
@@ -249,7 +249,7 @@ namespace ParnasAdcDac
             IsCalibrationVibrationSensor = true;
             try
             {
-                SensitivityVibrationSensor = await MeasureLargestLineAsync() * 1000 / CalibratorAcceleration;
+                SensitivityVibrationSensor = await MeasureSensitivityAsync(CalibratorAcceleration);
             }
             finally
             {
@@ -257,15 +257,18 @@ namespace ParnasAdcDac
             }
         }
 
-        /// <summary>RMS (V) of the largest line of a block read wholly after the call (DC left out).</summary>
-        private async Task<double> MeasureLargestLineAsync()
+        /// <summary>
+        /// Sensitivity (mV per unit) to the calibrator playing calibratorLevel: the RMS of the largest
+        /// line (DC left out) of a block read wholly after the call.
+        /// </summary>
+        private async Task<double> MeasureSensitivityAsync(double calibratorLevel)
         {
             bool wasRead = IsRead;
             StartReadAsync();
             try
             {
                 SpectrumEventArgs spectrum = await WaitSpectrumAsync();
-                return spectrum.Rms.Skip(1).Max();
+                return spectrum.Rms.Skip(1).Max() * 1000 / calibratorLevel;
             }
             finally
             {
