@@ -149,6 +149,19 @@ public sealed class MethodsTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task Aep_search_on_auto_with_nothing_to_measure_still_stops()
+    {
+        await Run(viewModel.TabFindAepSelectedCommand.ExecuteAsync(null));
+        ButtonsStartStopViewModel buttons = viewModel.FindAEP.ButtonsStartStop;
+        TypeList(viewModel.FindAEP);
+        Task auto = buttons.AutoCommand.ExecuteAsync(null);
+        Assert.True(buttons.IsAuto);
+        await Run(buttons.StopCommand.ExecuteAsync(null));
+        await Run(auto);
+        Assert.False(buttons.IsRun);
+    }
+
+    [AvaloniaFact]
     public async Task Aep_research_draws_levels_and_noise_and_its_list_leaves_the_other_list()
     {
         await Run(viewModel.TabFindAepSelectedCommand.ExecuteAsync(null));

@@ -12,6 +12,10 @@ namespace SOLBELIA.ViewModels
     public partial class ButtonsStartStopViewModel : ObservableObject
     {
         /// <summary>
+        /// Pause after an automatic pass that ended at once, ms.
+        /// </summary>
+        const int IdlePause = 200;
+        /// <summary>
         /// One measurement pass of the method.
         /// </summary>
         readonly Func<CancellationToken, Task> pass;
@@ -74,7 +78,11 @@ namespace SOLBELIA.ViewModels
             {
                 do
                 {
-                    await pass(token);
+                    Task passTask = pass(token);
+                    // A pass with nothing to measure (an empty list, no generator) ends at once;
+                    // repeated without a pause it would hold the UI thread and the stop button.
+                    if (auto && passTask.IsCompleted) await Task.Delay(IdlePause, token);
+                    await passTask;
                 }
                 while (auto && !token.IsCancellationRequested);
             }
