@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using GarlaRel;
 
 namespace SOLBELIA.Tabs;
 
@@ -12,9 +11,4 @@ public partial class TabResearchAEP : UserControl
     {
         InitializeComponent();
     }
-
-    /// <summary>
-    /// Живой спектр метода.
-    /// </summary>
-    public ChartSpectrumView Chart => chart;
 }

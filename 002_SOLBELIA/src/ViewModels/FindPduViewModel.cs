@@ -30,7 +30,7 @@ namespace SOLBELIA.ViewModels
         /// <summary>
         /// The marker on the largest line; on the chart from the first pass on.
         /// </summary>
-        public MarkerSpectrumViewModel PeakMarker { get; } = new MarkerSpectrumViewModel("ПДУ", 0);
+        readonly MarkerSpectrumViewModel peakMarker = new MarkerSpectrumViewModel("ПДУ", 0);
 
         protected override async Task PassAsync(CancellationToken token)
         {
@@ -45,8 +45,8 @@ namespace SOLBELIA.ViewModels
             PeakFrequency = spectrum.StartFrequency + peak * spectrum.BinWidth;
             PeakLevel = spectrum.Values[peak];
             UnitName = spectrum.Unit.Name;
-            if (!Markers.Contains(PeakMarker)) Markers.Add(PeakMarker);
-            PeakMarker.Position = PeakFrequency.Value;
+            if (!Markers.Contains(peakMarker)) Markers.Add(peakMarker);
+            peakMarker.Position = PeakFrequency.Value;
         }
 
         public override void Reset()
