@@ -9,6 +9,11 @@ namespace ParnasAdcDac
     /// </summary>
     public class SpectrumEventArgs : EventArgs
     {
+        /// <summary>Lines taken either side of the line of a noise level.</summary>
+        private const int NoiseLines = 5;
+        /// <summary>Noise bandwidth of the Hann window, in bins.</summary>
+        private const double WindowNoiseBandwidth = 1.5;
+
         /// <summary>Values of the bins in <see cref="Unit"/>.</summary>
         public double[] Values { get; }
 
@@ -66,6 +71,26 @@ namespace ParnasAdcDac
         {
             int i = (int)Math.Round((frequency - StartFrequency) / BinWidth);
             return Values[Math.Clamp(i, 0, Values.Length - 1)];
+        }
+
+        /// <summary>
+        /// Noise level per hertz at the frequency (Hz), dB(mW)/Hz at the reference resistance of
+        /// <see cref="UnitMeasure.dB_mW"/>: the mean power of the line there and <see cref="NoiseLines"/>
+        /// lines either side, the DC line left out, over the noise bandwidth of one line.
+        /// </summary>
+        public double GetNoiseLevel(double frequency)
+        {
+            int dc = StartFrequency == 0 ? 1 : 0;
+            int i = Math.Clamp((int)Math.Round((frequency - StartFrequency) / BinWidth), dc, Rms.Length - 1);
+            int first = Math.Max(dc, i - NoiseLines);
+            int last = Math.Min(Rms.Length - 1, i + NoiseLines);
+            double power = 0;
+            for (int j = first; j <= last; j++)
+            {
+                power += Rms[j] * Rms[j];
+            }
+            double watts = power / (last - first + 1) / UnitMeasure.ReferenceResistance;
+            return 10 * Math.Log10(watts / 1e-3 / (WindowNoiseBandwidth * BinWidth));
         }
     }
 }

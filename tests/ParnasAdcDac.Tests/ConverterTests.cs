@@ -176,6 +176,22 @@ public class ConverterTests
     }
 
     [Fact]
+    public void NoiseLevel_IsTheMeanLinePowerPerHertz_WithoutTheDcLine()
+    {
+        // 1 mV in every line, 10 V at DC, 11 mV at 500 Hz; lines 10 Hz wide: 1e-6 V² / 50 Ω / 1 mW / 15 Hz.
+        double[] rms = Enumerable.Repeat(1e-3, 100).ToArray();
+        rms[0] = 10;
+        rms[50] = 11e-3;
+        SpectrumEventArgs spectrum = new SpectrumEventArgs(rms, 10, 0, UnitMeasure.dB_mW);
+        double flat = 10 * Math.Log10(1e-6 / 50 / 1e-3 / 15);
+        Assert.Equal(flat, spectrum.GetNoiseLevel(0), 9);
+        Assert.Equal(flat, spectrum.GetNoiseLevel(2000), 9);
+        // The eleven lines from 480 to 580 Hz hold the 500 Hz one: (121 + 10) / 11 times the power of one.
+        Assert.Equal(flat + 10 * Math.Log10(131.0 / 11), spectrum.GetNoiseLevel(530), 9);
+        Assert.Equal(flat, spectrum.GetNoiseLevel(560), 9);
+    }
+
+    [Fact]
     public void DeviceInit_WithNoDevicePresent_AddsNone()
     {
         var manager = new ManagerAdcDac();

@@ -11,6 +11,7 @@ using Avalonia.LogicalTree;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using GarlaRel;
 using PelvizaBaseControls.MessageBox;
 using SOLBELIA.Tabs;
 using SOLBELIA.ViewModels;
@@ -74,6 +75,42 @@ public class AppTests
         desktop.Shutdown();
         Assert.False(adcDac.IsRead);
         Assert.Empty(viewModel.ManagerAdcDac.All);
+    }
+
+    [AvaloniaFact]
+    public async Task Noise_markers_on_the_spectrum_analyzer_read_the_input_noise_per_hertz()
+    {
+        MainViewModel viewModel = new MainViewModel();
+        viewModel.ManagerAdcDac.DeviceInit<ParnasAdcDac.Ni4461>(false);
+        Window window = new Window { Content = new MainView(), DataContext = viewModel, Width = 1400, Height = 900 };
+        window.Show();
+        await viewModel.TabSpectrumAnalyzerSelectedCommand.ExecuteAsync(null);
+        ParnasAdcDac.AdcDacBase adcDac = viewModel.ManagerAdcDac.Selected!;
+        adcDac.OutputFrequency = 1000;
+        adcDac.OutputAmplitude = 1;
+        adcDac.EnableWrite = true;
+        ChartSpectrumView chart = window.GetVisualDescendants().OfType<TabSpectrumAnalyzerLF>().Single().Chart;
+        MarkerSpectrumViewModel floor = new() { IsNormal = false };
+        MarkerSpectrumViewModel tone = new() { IsNormal = false };
+        // A marker added starts at the centre of the chart.
+        chart.Markers.Add(floor);
+        chart.Markers.Add(tone);
+        floor.Position = 20000;
+        tone.Position = 1000;
+
+        await WaitFor(() => tone.ValueDouble > -60);
+        // 10 µV RMS of white noise over 0…fs/2 at 50 Ω is about −137 dB(mW)/Hz; a reading from
+        // eleven lines varies by about 2 dB, so eight spectra are averaged.
+        double[] readings = new double[8];
+        for (int i = 0; i < readings.Length; i++)
+        {
+            double last = floor.ValueDouble;
+            await WaitFor(() => floor.ValueDouble != last);
+            readings[i] = floor.ValueDouble;
+        }
+        Assert.InRange(readings.Average(), -140, -134);
+        window.Close();
+        viewModel.ManagerAdcDac.Release();
     }
 
     [AvaloniaFact]

@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using GarlaRel;
 using ParnasAdcDac;
 using PelriLix;
 using PelvizaBaseControls;
@@ -170,6 +171,8 @@ namespace SOLBELIA.ViewModels
             // during construction finds this object.
             Instance = this;
             ManagerAdcDac = new ManagerAdcDac();
+            // Noise markers of every spectrum chart read the noise level of the converter's last spectrum.
+            ChartSpectrumView.GetValueNoiseMarker = args => ManagerAdcDac.Selected?.LastSpectrum?.GetNoiseLevel(args.Frequency) ?? 0;
             ManagerPeripheralDevice = new ManagerPeripheralDevice();
             // Generators and switches are built on the same peripheral manager, so the peripheral
             // manager has to exist first.
