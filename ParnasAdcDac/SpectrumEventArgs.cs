@@ -11,8 +11,11 @@ namespace ParnasAdcDac
     {
         /// <summary>Lines taken either side of the line of a noise level.</summary>
         private const int NoiseLines = 5;
-        /// <summary>Noise bandwidth of the Hann window, in bins.</summary>
-        private const double WindowNoiseBandwidth = 1.5;
+        /// <summary>
+        /// Noise bandwidth of the Hann window, bins: the sum of the squared bin RMS values over a
+        /// band is this many times the power in the band.
+        /// </summary>
+        public const double WindowNoiseBandwidth = 1.5;
 
         /// <summary>Values of the bins in <see cref="Unit"/>.</summary>
         public double[] Values { get; }

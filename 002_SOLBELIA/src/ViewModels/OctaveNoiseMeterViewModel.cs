@@ -22,11 +22,6 @@ namespace SOLBELIA.ViewModels
         const double ReferencePressure = 20e-6;
         /// <summary>Reference vibration acceleration, m/s².</summary>
         const double ReferenceAcceleration = 1e-6;
-        /// <summary>
-        /// Noise bandwidth of the Hann window of the spectra, bins: the sum of the squared bin RMS
-        /// values over a band is this many times the power in the band.
-        /// </summary>
-        const double WindowNoiseBandwidth = 1.5;
         /// <summary>How long a pass waits before looking again for a converter, ms.</summary>
         const int WaitConverter = 200;
 
@@ -143,7 +138,7 @@ namespace SOLBELIA.ViewModels
                 double power = 0;
                 for (int i = first; i <= last; i++)
                     power += rms[i] * rms[i];
-                double volts = Math.Sqrt(power / WindowNoiseBandwidth);
+                double volts = Math.Sqrt(power / SpectrumEventArgs.WindowNoiseBandwidth);
                 bandCentres.Add(NominalCentres[band]);
                 bandLevels.Add(20 * Math.Log10(volts * 1000 / sensitivity / reference));
             }
