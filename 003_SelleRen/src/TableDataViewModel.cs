@@ -13,6 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Threading.Tasks;
 using PelvizaBaseControls;
+using PelvizaBaseControls.MessageBox;
 using System.Collections.Generic;
 using Avalonia.Markup.Xaml.Templates;
 using System.Linq;
@@ -319,7 +320,9 @@ public partial class TableDataViewModel : ObservableObject
                     bool ReadOnly = false;
                     if (Columns.Count > j)
                     {
-                        if (!Columns[j].IsVisible)
+                        // Hidden columns from the shifted position on are skipped, so two of them
+                        // side by side take no data.
+                        while (Columns.Count > j + countHideColumn && !Columns[j + countHideColumn].IsVisible)
                         {
                             countHideColumn++;
                         }
@@ -353,11 +356,13 @@ public partial class TableDataViewModel : ObservableObject
                                     if (v == null)
                                     {
                                         // A single value the column cannot accept drops every row
-                                        // imported so far and returns false. IsEditing stays true
-                                        // and EndDataUpdate is not raised on this path, so a
-                                        // caller that relies on the end notification must handle
-                                        // the false result.
+                                        // imported so far and returns false, after the update is
+                                        // ended and the column made read-only again.
                                         DataTable.Rows.Clear();
+                                        if (ReadOnly)
+                                            Columns[IndexColumnsWithoutHide].DataTableColumn.ReadOnly = true;
+                                        IsEditing = false;
+                                        EndDataUpdate.Invoke();
                                         return false;
                                     }
                                     DataTable.Rows[indexRow].SetField(Columns[IndexColumnsWithoutHide].DataTableColumn, v);
@@ -448,6 +453,10 @@ public partial class TableDataViewModel : ObservableObject
                             if (v == null)
                             {
                                 DataTable.Rows.Clear();
+                                if (ReadOnly)
+                                    Columns[z].DataTableColumn.ReadOnly = true;
+                                IsEditing = false;
+                                EndDataUpdate.Invoke();
                                 return false;
                             }
                             DataTable.Rows[indexRow].SetField(Columns[z].DataTableColumn, v);
@@ -751,12 +760,14 @@ public partial class TableDataViewModel : ObservableObject
         DataSet? ds = new DataSet();
         try
         {
-            // Read errors are swallowed. A failed or empty read leaves no tables, and this returns
-            // null. ds itself is never null here.
+            // A read error is shown and returns null; an empty read leaves no tables and returns
+            // null too. ds itself is never null here.
             ds.ReadXml(fileStream);
         }
         catch
         {
+            BaseMessages.ShowErrorImport();
+            return null;
         }
         if (ds == null)
             return null;
@@ -847,13 +858,14 @@ public partial class TableDataViewModel : ObservableObject
         {
             if (extImp.Extension == ext)
             {
-                if (extImp.ExportAsync != null)
+                // A failed export is shown, not passed over.
+                if (extImp.ExportAsync != null && !await extImp.ExportAsync(fileSaveStream))
                 {
-                    await extImp.ExportAsync(fileSaveStream);
+                    MessageBoxWindow.ShowError("Не удалось экспортировать данные в файл.");
                 }
-                if (extImp.Export != null)
+                if (extImp.Export != null && !extImp.Export(fileSaveStream))
                 {
-                    extImp.Export(fileSaveStream);
+                    MessageBoxWindow.ShowError("Не удалось экспортировать данные в файл.");
                 }
                 break;
             }

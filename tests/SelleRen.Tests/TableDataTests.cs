@@ -115,13 +115,77 @@ public class TableDataTests : IDisposable
         File.WriteAllText(path, "1,10\nx,20\n");
 
         TableDataViewModel vm = NewTable();
-        await ImportThroughDialog(vm, path, s => s.SelectedSeparatorColumns = SeparatorFileViewModel.Сomma);
+        await ImportThroughDialog(vm, path, s =>
+        {
+            Assert.True(s.IsVisibleEncodingFile);
+            s.SelectedSeparatorColumns = SeparatorFileViewModel.Сomma;
+        });
 
         Assert.Equal(3, vm.Count);
         Assert.Equal(1, vm.GetValueCellDouble(0, 0));
         Assert.Equal(10, vm.GetValueCellDouble(1, 0));
         Assert.Equal(DBNull.Value, vm.GetValueCell(0, 1));
         Assert.Equal(20, vm.GetValueCellDouble(1, 1));
+    }
+
+    [AvaloniaFact]
+    public async Task Text_MoreHeaderRowsThanRowsImportNothing_AndAClearedSelectionImportsEveryRow()
+    {
+        string path = Path.Combine(dir, "data.txt");
+        File.WriteAllText(path, "1\t10\n");
+        TableDataViewModel vm = NewTable();
+        await ImportThroughDialog(vm, path, s =>
+        {
+            s.SelectedTableFromFile.CountRowsHeaders = 3;
+            s.SelectedTableFromFile.IsRowsHeaders = true;
+        });
+        AssertRows(vm);
+
+        File.WriteAllText(path, "1\t10\n2\t20\n3\t30\n");
+        await ImportThroughDialog(vm, path, s =>
+        {
+            TableFromFileViewModel table = s.SelectedTableFromFile;
+            table.SelectedRows.Add(table.DataTableView.DefaultView[0]);
+            table.SelectedRows.Add(table.DataTableView.DefaultView[2]);
+            Assert.Equal(2, s.DataTablePreview.DataTable.Rows.Count);
+            table.SelectedRows.Clear();
+        });
+        AssertRows(vm, [1, 10], [2, 20], [3, 30]);
+    }
+
+    [Fact]
+    public async Task SetDataTable_SkipsHiddenColumns_AndARejectedListValueEndsTheUpdate()
+    {
+        TableDataViewModel vm = new();
+        vm.AddColumn("h1", "Скрытый 1").IsVisible = false;
+        vm.AddColumn("h2", "Скрытый 2").IsVisible = false;
+        vm.AddColumn("f", "Частота");
+        vm.AddColumn("u", "Уровень");
+        DataTable data = new();
+        data.Columns.Add("a");
+        data.Columns.Add("b");
+        data.Rows.Add("100", "-20");
+        Assert.True(await vm.SetDataTable(data));
+        Assert.Equal(100, vm.GetValueCellDouble(2, 0));
+        Assert.Equal(-20, vm.GetValueCellDouble(3, 0));
+
+        TableDataViewModel list = new();
+        ColumnTableDataViewModel kind = list.AddColumn("kind", "Тип", TypeCustomColumn.ListObject);
+        kind.DataTableColumn.ReadOnly = true;
+        kind.CheckImportObject = _ => Task.FromResult<object>(null!);
+        int updates = 0;
+        list.BeginDataUpdate = () => updates++;
+        list.EndDataUpdate = () => updates--;
+        DataTable named = new();
+        named.Columns.Add("kind");
+        named.Rows.Add("нет в списке");
+        foreach (Func<DataTable, Task<bool>> import in new Func<DataTable, Task<bool>>[] { list.SetDataTable, list.SetDataTableOnlyContainsColumns })
+        {
+            Assert.False(await import(named));
+            Assert.False(list.IsEditing);
+            Assert.Equal(0, updates);
+            Assert.True(kind.DataTableColumn.ReadOnly);
+        }
     }
 
     [AvaloniaFact]

@@ -47,7 +47,8 @@ public partial class TableFromFileViewModel:ObservableObject
             lastRow = DataTable.Rows.Count;
         }
         
-        int difference = lastRow - startRow;
+        // More header rows than rows leave an empty view.
+        int difference = int.Max(lastRow - startRow, 0);
         
         // The row count is adjusted in place instead of recreating the table. Surplus rows are
         // dropped from the front, and the remaining rows are overwritten below.
@@ -91,8 +92,7 @@ public partial class TableFromFileViewModel:ObservableObject
         DataTableView = new();
         IndexesSelectedRows = new ObservableCollection<int>();
         // Mirrors the selection as DataTableView row indexes, which are offset from DataTable by
-        // the header rows. An emptied selection is ignored here, so the header handlers clear both
-        // collections themselves.
+        // the header rows. An emptied selection clears the indexes too.
         SelectedRows.CollectionChanged += (_, a) =>
         { 
             List<int> indexes = new();
@@ -126,6 +126,10 @@ public partial class TableFromFileViewModel:ObservableObject
                         IndexesSelectedRows.Add(index);
                     }
                 }
+            }
+            else
+            {
+                IndexesSelectedRows.Clear();
             }
             
         };
