@@ -61,7 +61,8 @@ public abstract class ComDeviceBase : PeripheralDeviceBase
             return false;
         try
         {
-            _serialPort.Open();
+            if (!_serialPort.Open())
+                return false;
         }
         catch
         {

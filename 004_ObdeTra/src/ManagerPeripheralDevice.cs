@@ -85,7 +85,8 @@ public partial class ManagerPeripheralDevice : ObservableObject, IDisposable
         await Task.Run(() => device.Connect());
         if (device.IsConnected)
         {
-            _devices.Add(device);
+            lock (_lock)
+                _devices.Add(device);
             DeviceConnected?.Invoke(this, new DeviceEventArgs(device));
             return true;
         }
@@ -98,7 +99,10 @@ public partial class ManagerPeripheralDevice : ObservableObject, IDisposable
     /// </summary>
     async Task CheckPorts(int delay = 500)
     {
-        foreach (var device in _devices.ToList())
+        List<PeripheralDeviceBase> devices;
+        lock (_lock)
+            devices = _devices.ToList();
+        foreach (var device in devices)
         {
             if (!device.IsConnected)
             {
@@ -107,9 +111,11 @@ public partial class ManagerPeripheralDevice : ObservableObject, IDisposable
                 if (device.IsConnected)
                     continue;
                 device.Disconnect();
-                _devices.Remove(device);
+                lock (_lock)
+                    _devices.Remove(device);
+                // The address was stored as typed, e.g. "127.1" for 127.0.0.1.
                 if (device is NetDeviceBase nD && nD.IPAddress != null)
-                    ipConnected.Remove(nD.IPAddress.ToString());
+                    ipConnected.RemoveAll(ip => System.Net.IPAddress.TryParse(ip, out var a) && a.Equals(nD.IPAddress));
                 else if (device is ComDeviceBase cD)
                     portConnected.Remove(cD.PortName);
                 DeviceDisconnected?.Invoke(this, new DeviceEventArgs(device));

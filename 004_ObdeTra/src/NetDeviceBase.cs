@@ -77,8 +77,8 @@ public abstract class NetDeviceBase : PeripheralDeviceBase
             return;
         try
         {
-            // Disconnect(true) asks for the socket to stay reusable for a later OpenPort.
-            _socket.Disconnect(true);
+            // The socket is freed; Init makes a new one before a later OpenPort.
+            _socket.Close();
         }
         catch
         {
