@@ -157,6 +157,16 @@ public class App : Application
                 {
                     bool run = await CheckKeyEnableRunAsync();
 
+                    // Attached before a refused start shuts down, so the converters probed there
+                    // are released too. On exit, generators and switches are reset as well.
+                    desktop.Exit += (object? s, ControlledApplicationLifetimeExitEventArgs a) =>
+                    {
+                        MainViewModel.Instance.ManagerAdcDac.Release();
+                        MainViewModel.Instance.ManagerGenerators.DisableAll();
+                        MainViewModel.Instance.ManagerSwitches.UnlockAll();
+
+                    };
+
                     if (run)
                     {
 
@@ -276,15 +286,6 @@ public class App : Application
                     {
                         desktop.Shutdown();
                     }
-
-                    // On exit, converters are released and generators and switches are reset.
-                    desktop.Exit += (object? s, ControlledApplicationLifetimeExitEventArgs a) =>
-                    {
-                        MainViewModel.Instance.ManagerAdcDac.Release();
-                        MainViewModel.Instance.ManagerGenerators.DisableAll();
-                        MainViewModel.Instance.ManagerSwitches.UnlockAll();
-
-                    };
 
 
                 }
