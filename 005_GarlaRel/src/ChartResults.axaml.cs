@@ -209,8 +209,8 @@ namespace GarlaRel
         
         
         /// <summary>
-        /// The default collection is created once at registration, so every instance that never
-        /// assigns Results shares that same collection.
+        /// The default collection is created once at registration and would be shared by every
+        /// instance, so the constructor gives each control its own.
         /// </summary>
         public static readonly StyledProperty<ObservableCollection<SeriesResultsViewModel>> ResultsProperty =
             AvaloniaProperty.Register<ChartResults, ObservableCollection<SeriesResultsViewModel>>(nameof(Results), new ObservableCollection<SeriesResultsViewModel>());
@@ -240,6 +240,7 @@ namespace GarlaRel
             this.InitializeComponent();
             toolbarButtonItemSave.Click +=
                 async (s, a) => { await Save(); };
+            Results = new ObservableCollection<SeriesResultsViewModel>();
 
             // GetObservable emits the current value at once, so the chart and legend are filled at
             // construction and again each time Results is replaced.

@@ -32,6 +32,8 @@ public partial class MarkersSpectrum : UserControl
     public MarkersSpectrum()
     {
         this.InitializeComponent();
+        // The registered default collection is shared by every panel, so each panel gets its own.
+        this.Markers = [];
         // A new marker starts at position 0 and becomes the selected one.
         this.AddMarkerCommand = new RelayCommand(() =>
         {

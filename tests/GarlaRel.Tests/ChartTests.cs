@@ -83,6 +83,15 @@ public class ChartTests
     }
 
     [AvaloniaFact]
+    public void MarkerPanels_WithoutBinding_KeepTheirOwnMarkers()
+    {
+        MarkersSpectrum first = new(), second = new();
+        first.AddMarkerCommand.Execute(null);
+        Assert.Single(first.Markers);
+        Assert.Empty(second.Markers);
+    }
+
+    [AvaloniaFact]
     public void SpanStrip_GivenByPositionAndSpan_IsVisibleOnTheAxis()
     {
         ChartSpectrumView chart = ShowSpectrum(0, 200, out Window window);
@@ -121,6 +130,7 @@ public class ChartTests
         window.Show();
         SeriesResultsViewModel left = chart.AddSignalResults("Сигнал", TypeVerticalAxis.Left);
         SeriesResultsViewModel right = chart.AddSignalResults("Шум", TypeVerticalAxis.Right);
+        Assert.Empty(new ChartResults().Results);
         left.SetData([(1, 10), (2, 20)]);
         right.Add(1.0, 0.5);
         chart.PositionMarker = 1.5;
