@@ -342,11 +342,11 @@ namespace GarlaRel
             this.cartesianChart.PointerReleased += MouseUp;
 
             this.itemsControlMarkers.ItemsSource = Markers;
-            // Runs on every collection change, removals included, and puts the last marker at the
-            // centre of the X range.
+            // A marker added at the end, other than a static one, is put at the centre of the X
+            // range; static markers keep the position they are given.
             Markers.CollectionChanged += (object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs args) =>
             {
-                if (Markers.Count > 0)
+                if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add && Markers.Count > 0 && !Markers[Markers.Count - 1].IsStatic)
                 {
                     Markers[Markers.Count - 1].Position = Markers[Markers.Count - 1].PositionCenter = CenterPosition;
                 }

@@ -703,9 +703,9 @@ namespace GarlaRel
             itemsControlMarkers.ItemsSource = Markers;
             Markers.CollectionChanged += (object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs args) =>
             {
-                // Any change to the collection moves the last marker to the centre of the X range,
-                // so a newly added marker starts at CenterPosition.
-                if (Markers.Count > 0)
+                // A newly added marker starts at CenterPosition; static markers keep the position
+                // they are given, and other changes move no marker.
+                if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add && Markers.Count > 0 && !Markers[^1].IsStatic)
                 {
                     Markers[^1].Position = Markers[^1].PositionCenter = CenterPosition;
                 }

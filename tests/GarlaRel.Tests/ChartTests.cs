@@ -83,6 +83,39 @@ public class ChartTests
     }
 
     [AvaloniaFact]
+    public void ChartSpectrum_AutoScaleYAndStaticMarker()
+    {
+        ChartSpectrum chart = new() { Period = 1, OffsetX = 0, LeftRange = 2, RightRange = 5 };
+        Window window = new() { Content = chart, Width = 800, Height = 500 };
+        window.Show();
+        chart.Data = Enumerable.Range(0, 10).Select(i => i * 10.0).ToList();
+        Assert.Equal((53.0, 17.0), (Math.Round(chart.TopRange, 9), Math.Round(chart.BottomRange, 9)));
+
+        MarkerSpectrumViewModel fixedMarker = chart.AddStaticMarker(4);
+        MarkerSpectrumViewModel normal = new("1", 0);
+        chart.Markers.Add(normal);
+        normal.Position = 3;
+        chart.Markers.Remove(chart.AddStaticMarker(2));
+        Assert.Equal((3.0, 4.0), (normal.Position, fixedMarker.Position));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void StaticMarker_KeepsItsPosition_AndRemovalsMoveNoMarker()
+    {
+        ChartSpectrumView chart = ShowSpectrum(0, 9, out Window window);
+        chart.Data = Enumerable.Range(0, 10).Select(i => (double)i).ToList();
+        MarkerSpectrumViewModel fixedMarker = chart.AddStaticMarker(7);
+        MarkerSpectrumViewModel normal = new("1", 0);
+        chart.Markers.Add(normal);
+        Assert.Equal(4.5, normal.Position);
+        normal.Position = 3;
+        chart.Markers.Remove(chart.AddStaticMarker(2));
+        Assert.Equal((3.0, 7.0), (normal.Position, fixedMarker.Position));
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public void MarkerPanels_WithoutBinding_KeepTheirOwnMarkers()
     {
         MarkersSpectrum first = new(), second = new();
