@@ -110,25 +110,28 @@ public partial class ScaleAxisX : UserControl
         // nested handlers return early, so only the value the user edited drives the recalculation
         // and the properties do not feed back into each other.
         bool isUpdate = false;
-        // Editing the centre keeps the centre. If an edge passes a limit, that edge is pinned and
-        // the span shrinks around the new centre. With Minimum 0, Span 40 and Central 10, the
-        // result is Left 0, Span 20 and Right 20.
+        // Editing the centre keeps the centre, moved first to the nearest limit if it lies beyond
+        // one. If an edge passes a limit, that edge is pinned and the span shrinks around the new
+        // centre. With Minimum 0, Span 40 and Central 10, the result is Left 0, Span 20 and
+        // Right 20.
         this.GetObservable(CentralProperty).Subscribe((value) =>
         {
             if(isUpdate) return;
             isUpdate = true;
+            if (Central < Minimum) Central = Minimum;
+            if (Central > Maximum) Central = Maximum;
             LeftRange = Central - Span / 2.0;
             RightRange = Central + Span / 2.0;
             if (LeftRange < Minimum)
             {
                 LeftRange = Minimum;
-                Span = (value - LeftRange) * 2;
+                Span = (Central - LeftRange) * 2;
                 RightRange = LeftRange + Span;
             }
             if (RightRange > Maximum)
             {
                 RightRange = Maximum;
-                Span = (RightRange - value) * 2;
+                Span = (RightRange - Central) * 2;
                 LeftRange = RightRange - Span;                
             }
             isUpdate = false;

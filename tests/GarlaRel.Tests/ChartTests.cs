@@ -153,6 +153,9 @@ public class ChartTests
 
         axis.SetFullSpanCommand.Execute(null);
         Assert.Equal((0.0, 100.0, 100.0, 50.0), (axis.LeftRange, axis.RightRange, axis.Span, axis.Central));
+
+        axis.Central = -10;
+        Assert.Equal((0.0, 0.0, 0.0, 0.0), (axis.LeftRange, axis.RightRange, axis.Span, axis.Central));
     }
 
     [AvaloniaFact]
