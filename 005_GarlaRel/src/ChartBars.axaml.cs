@@ -106,6 +106,21 @@ namespace GarlaRel
                 }
             }
         }
+        // Reapplies the automatic colour whenever the application theme switches at runtime. The
+        // application outlives the chart, so this holds only while the chart is in a visual tree,
+        // and the chart takes the current theme again each time it is attached.
+        protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnAttachedToVisualTree(e);
+            Application.Current.ActualThemeVariantChanged += ThemeVariantChanged;
+            UpdateColorChart();
+        }
+        protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnDetachedFromVisualTree(e);
+            Application.Current.ActualThemeVariantChanged -= ThemeVariantChanged;
+        }
+        void ThemeVariantChanged(object? sender, EventArgs e) => UpdateColorChart();
         public ChartBars()
         {
             this.InitializeComponent();
@@ -118,11 +133,6 @@ namespace GarlaRel
             // GetObservable emits the current value on subscribe, so the theme colour is applied
             // once during construction and again whenever AutoColor changes.
             this.GetObservable(AutoColorProperty).Subscribe(value => { UpdateColorChart(); });
-            // Reapplies the automatic colour whenever the application theme switches at runtime.
-            Application.Current.ActualThemeVariantChanged += (s, a) =>
-            {
-                UpdateColorChart();
-            };
         }
         /// <summary>
         /// Saves the chart as an image through the save dialog.

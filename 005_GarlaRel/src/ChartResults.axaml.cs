@@ -297,15 +297,25 @@ namespace GarlaRel
             });
             
    
-            Application.Current.ActualThemeVariantChanged += (s, a) =>
-            {
-                UpdateColorChart();
-            };
-            // Sets the starting colour; the handler above only runs on later theme changes.
+            // Sets the starting colour; theme changes are followed while the chart is attached.
             UpdateColorChart();
             
         }
         
+        // The application outlives the chart, so the chart follows theme changes only while it is
+        // in a visual tree, and takes the current theme again each time it is attached.
+        protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnAttachedToVisualTree(e);
+            Application.Current.ActualThemeVariantChanged += ThemeVariantChanged;
+            UpdateColorChart();
+        }
+        protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnDetachedFromVisualTree(e);
+            Application.Current.ActualThemeVariantChanged -= ThemeVariantChanged;
+        }
+        void ThemeVariantChanged(object? sender, EventArgs e) => UpdateColorChart();
         /// <summary>
         /// Only Dark and Light change the marker colour. Any other theme variant keeps the current
         /// colour.

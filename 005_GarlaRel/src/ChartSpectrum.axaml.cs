@@ -320,10 +320,6 @@ namespace GarlaRel
             {
                 UpdateColorChart();
             });
-            Application.Current.ActualThemeVariantChanged += (s, a) =>
-            {
-                UpdateColorChart();
-            };
             // Theme colour changes mutate Color on this brush; this subscription carries them to
             // the line.
             SignalColorBrush.GetObservable(SolidColorBrush.ColorProperty).Subscribe((value) =>
@@ -539,6 +535,20 @@ namespace GarlaRel
             return null;
         }
 
+        // The application outlives the chart, so the chart follows theme changes only while it is
+        // in a visual tree, and takes the current theme again each time it is attached.
+        protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnAttachedToVisualTree(e);
+            Application.Current.ActualThemeVariantChanged += ThemeVariantChanged;
+            UpdateColorChart();
+        }
+        protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnDetachedFromVisualTree(e);
+            Application.Current.ActualThemeVariantChanged -= ThemeVariantChanged;
+        }
+        void ThemeVariantChanged(object? sender, EventArgs e) => UpdateColorChart();
         private void UpdateColorChart()
         {
             // Applies only with AutoColor on; theme variants other than Dark and Light leave the

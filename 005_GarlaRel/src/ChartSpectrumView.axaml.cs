@@ -681,10 +681,6 @@ namespace GarlaRel
             {
                 UpdateColorChart();
             });
-            Avalonia.Application.Current.ActualThemeVariantChanged += (s, a) =>
-            {
-                UpdateColorChart();
-            };
             SignalColorBrush.GetObservable(
             SolidColorBrush.ColorProperty).Subscribe(value =>
             {
@@ -835,6 +831,21 @@ namespace GarlaRel
                 }
             }
         }
+
+        // The application outlives the chart, so the chart follows theme changes only while it is
+        // in a visual tree, and takes the current theme again each time it is attached.
+        protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnAttachedToVisualTree(e);
+            Avalonia.Application.Current.ActualThemeVariantChanged += ThemeVariantChanged;
+            UpdateColorChart();
+        }
+        protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnDetachedFromVisualTree(e);
+            Avalonia.Application.Current.ActualThemeVariantChanged -= ThemeVariantChanged;
+        }
+        void ThemeVariantChanged(object? sender, EventArgs e) => UpdateColorChart();
 
         private void MouseUp(object? sender, PointerEventArgs e)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
@@ -123,6 +124,19 @@ public class ChartTests
         Assert.Single(first.Markers);
         Assert.Empty(second.Markers);
     }
+
+    [AvaloniaFact]
+    public void ChartSpectrumView_Discarded_IsCollected()
+    {
+        WeakReference chart = CreateAndDiscard();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(chart.IsAlive);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference CreateAndDiscard() => new(new ChartSpectrumView());
 
     [AvaloniaFact]
     public void SpanStrip_GivenByPositionAndSpan_IsVisibleOnTheAxis()
