@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 
 namespace GarlaRel
@@ -320,9 +321,9 @@ namespace GarlaRel
             {
                 UpdateColorChart();
             });
-            // Theme colour changes mutate Color on this brush; this subscription carries them to
-            // the line.
-            SignalColorBrush.GetObservable(SolidColorBrush.ColorProperty).Subscribe((value) =>
+            // Theme colour changes mutate Color on the current brush; this subscription follows
+            // whichever brush SignalColorBrush holds and carries them to the line.
+            this.GetObservable(SignalColorBrushProperty).Select(brush => brush.GetObservable(SolidColorBrush.ColorProperty)).Switch().Subscribe((value) =>
             {
                 lineSeriesView.Color = value;
             });

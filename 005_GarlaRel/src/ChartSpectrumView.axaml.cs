@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
@@ -681,8 +682,10 @@ namespace GarlaRel
             {
                 UpdateColorChart();
             });
-            SignalColorBrush.GetObservable(
-            SolidColorBrush.ColorProperty).Subscribe(value =>
+            // Follows whichever brush SignalColorBrush holds, so theme changes to a brush set
+            // later still reach the line.
+            this.GetObservable(SignalColorBrushProperty).Select(brush => brush.GetObservable(
+            SolidColorBrush.ColorProperty)).Switch().Subscribe(value =>
             {
                 lineSeriesView.Color = value;
             });
