@@ -19,4 +19,10 @@ public static class BaseMessages
     /// </summary>
     public static Task ShowErrorImport() =>
         MessageBoxWindow.ShowError("Не удалось импортировать данные из файла.");
+
+    /// <summary>
+    /// Tells the user that the data could not be exported to the file.
+    /// </summary>
+    public static Task ShowErrorExport() =>
+        MessageBoxWindow.ShowError("Не удалось экспортировать данные в файл.");
 }

@@ -13,7 +13,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Threading.Tasks;
 using PelvizaBaseControls;
-using PelvizaBaseControls.MessageBox;
 using System.Collections.Generic;
 using Avalonia.Markup.Xaml.Templates;
 using System.Linq;
@@ -861,11 +860,11 @@ public partial class TableDataViewModel : ObservableObject
                 // A failed export is shown, not passed over.
                 if (extImp.ExportAsync != null && !await extImp.ExportAsync(fileSaveStream))
                 {
-                    MessageBoxWindow.ShowError("Не удалось экспортировать данные в файл.");
+                    BaseMessages.ShowErrorExport();
                 }
                 if (extImp.Export != null && !extImp.Export(fileSaveStream))
                 {
-                    MessageBoxWindow.ShowError("Не удалось экспортировать данные в файл.");
+                    BaseMessages.ShowErrorExport();
                 }
                 break;
             }
