@@ -15,7 +15,7 @@ public partial class TabSpectrumAnalyzerLF : UserControl
     /// <summary>
     /// Follows the selected converter; its spectra are drawn.
     /// </summary>
-    readonly SpectrumFollower adcDac;
+    readonly SpectrumFollower follower;
     /// <summary>
     /// Frequency extent of the last spectrum drawn.
     /// </summary>
@@ -24,13 +24,13 @@ public partial class TabSpectrumAnalyzerLF : UserControl
     public TabSpectrumAnalyzerLF()
     {
         InitializeComponent();
-        adcDac = new SpectrumFollower(ShowSpectrum);
+        follower = new SpectrumFollower(ShowSpectrum);
         DataContextChanged += (s, a) =>
         {
             if (managerAdcDac != null) managerAdcDac.PropertyChanged -= ManagerAdcDacPropertyChanged;
             managerAdcDac = (DataContext as MainViewModel)?.ManagerAdcDac;
             if (managerAdcDac != null) managerAdcDac.PropertyChanged += ManagerAdcDacPropertyChanged;
-            adcDac.Source = managerAdcDac?.Selected;
+            follower.Source = managerAdcDac?.Selected;
         };
     }
 
@@ -41,7 +41,7 @@ public partial class TabSpectrumAnalyzerLF : UserControl
 
     void ManagerAdcDacPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(ManagerAdcDac.Selected)) adcDac.Source = managerAdcDac?.Selected;
+        if (e.PropertyName == nameof(ManagerAdcDac.Selected)) follower.Source = managerAdcDac?.Selected;
     }
 
     void ShowSpectrum(SpectrumEventArgs e)
