@@ -219,8 +219,8 @@ public class App : Application
                                 // 2.5, min is -1.5 and max is 3.5, so the smallest range with
                                 // Maximum ≥ 3.5 is chosen. If no range is large enough, the
                                 // current range is kept.
-                                double min = (double)(a.Offset - a.Amplitude);
-                                double max = (double)(a.Offset + a.Amplitude);
+                                double min = a.Offset - a.Amplitude;
+                                double max = a.Offset + a.Amplitude;
                                 double max_limit_range = double.Max(Math.Abs(min), Math.Abs(max));
 
                                 LimitRange? limitRange = null;
