@@ -221,12 +221,12 @@ public class App : Application
                                 // current range is kept.
                                 double min = a.Offset - a.Amplitude;
                                 double max = a.Offset + a.Amplitude;
-                                double max_limit_range = double.Max(Math.Abs(min), Math.Abs(max));
+                                double peak = double.Max(Math.Abs(min), Math.Abs(max));
 
                                 LimitRange? limitRange = null;
                                 foreach (var range in viewModel.ManagerAdcDac.Selected.OutputLimitRangeList)
                                 {
-                                    if (max_limit_range <= range.Maximum)
+                                    if (peak <= range.Maximum)
                                     {
                                         if (limitRange == null)
                                         {
