@@ -23,7 +23,7 @@ namespace SOLBELIA.ViewModels
         }
 
         /// <summary>
-        /// True while the automatic measurement runs.
+        /// True while a pass or the automatic loop runs (it follows ButtonsStartStop.IsRun).
         /// </summary>
         [ObservableProperty] bool _isAutoSet;
 
