@@ -125,7 +125,7 @@ public partial class GSG384 : ObservableObject
     private bool _enableRefOut;
 
     private bool applying;
-    private bool? isRfOutput;
+    private bool? lastRfOutput;
     private bool isDacOn;
 
     public GSG384()
@@ -186,9 +186,9 @@ public partial class GSG384 : ObservableObject
     /// </summary>
     private void UpdateOutput()
     {
-        if (isRfOutput == IsRfOutput)
+        if (lastRfOutput == IsRfOutput)
             return;
-        isRfOutput = IsRfOutput;
+        lastRfOutput = IsRfOutput;
         LevelMinimum = IsRfOutput ? -110 : -47;
         LevelMaximum = IsRfOutput ? 16.5 : 13;
         Level = Device!.SetParameters(IsRfOutput ? commandLevelRf : commandLevelBnc, Math.Clamp(Level, LevelMinimum, LevelMaximum));
