@@ -118,7 +118,7 @@ public class TableDataTests : IDisposable
         await ImportThroughDialog(vm, path, s =>
         {
             Assert.True(s.IsVisibleEncodingFile);
-            s.SelectedSeparatorColumns = SeparatorFileViewModel.Сomma;
+            s.SelectedSeparatorColumns = SeparatorFileViewModel.Comma;
         });
 
         Assert.Equal(3, vm.Count);
