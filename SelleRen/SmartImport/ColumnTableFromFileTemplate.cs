@@ -20,7 +20,7 @@ public class ColumnTableFromFileTemplate : Avalonia.Controls.Templates.ITemplate
 	{
 		// The cast throws if param is some other type, so the null checks below only matter when
 		// param is null.
-		var locationData = (ColumnTableFromFileViewModel)param;
+		var columnVM = (ColumnTableFromFileViewModel)param;
 		DataTemplate dataTemplate = new DataTemplate
 		{
 			Content = (Func<IServiceProvider, object>)((IServiceProvider _) =>
@@ -58,15 +58,15 @@ public class ColumnTableFromFileTemplate : Avalonia.Controls.Templates.ITemplate
 			HeaderHorizontalAlignment = HorizontalAlignment.Stretch,
 			Width = Avalonia.Controls.GridLength.Star,
 			VisibleIndex = 0,
-			FieldName = locationData?.Column?.ColumnName ?? ""
+			FieldName = columnVM?.Column?.ColumnName ?? ""
 		};
-		if (locationData is null) return gridColumn;
+		if (columnVM is null) return gridColumn;
 		
 		// ColumnNumber of -1 means no position has been assigned yet, and the column keeps index
 		// 0.
-		if (locationData.ColumnNumber >= 0)
+		if (columnVM.ColumnNumber >= 0)
 		{
-			gridColumn.VisibleIndex = locationData.ColumnNumber;
+			gridColumn.VisibleIndex = columnVM.ColumnNumber;
 		}
 
 		// Copies grid reorders back into the view model, which reports each one through
@@ -75,7 +75,7 @@ public class ColumnTableFromFileTemplate : Avalonia.Controls.Templates.ITemplate
 		{
 			if (a.Property.Name == nameof(gridColumn.VisibleIndex))
 			{
-				locationData.ColumnNumber = gridColumn.VisibleIndex;
+				columnVM.ColumnNumber = gridColumn.VisibleIndex;
 			}
 		};
 		
@@ -83,10 +83,10 @@ public class ColumnTableFromFileTemplate : Avalonia.Controls.Templates.ITemplate
 		// Writing it here turns -1 into 0 and reports that position.
 		if (gridColumn.VisibleIndex is 0)
 		{
-			locationData.ColumnNumber = gridColumn.VisibleIndex;
+			columnVM.ColumnNumber = gridColumn.VisibleIndex;
 		}
 		
-		if (locationData.IsEmpty)
+		if (columnVM.IsEmpty)
 		{
 			// Columns marked empty get no visible header.
 			DataGridHelper.SetHideHeader(gridColumn, true);
