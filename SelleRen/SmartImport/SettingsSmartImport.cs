@@ -71,7 +71,7 @@ namespace SelleRen.SmartImport
         /// </summary>
         public static async Task<DataTable?> ShowDialog(string data, bool allowAddRow, params ColumnPreview[] columns)
         {
-            SettingsSmartImportView viewCardStatus = new SettingsSmartImportView();
+            SettingsSmartImportView view = new SettingsSmartImportView();
 
             SettingsSmartImport viewModel = new SettingsSmartImport();
             viewModel.AllowAddRows = allowAddRow;
@@ -99,10 +99,10 @@ namespace SelleRen.SmartImport
             // Setting ClipboardText fires OnClipboardTextChanged, which parses the text. So the
             // preview columns and rows must be in place before this assignment.
             viewModel.ClipboardText = data;
-            viewCardStatus.DataContext = viewModel;
+            view.DataContext = viewModel;
 
             if (await MessageBoxWindow.ShowPanel(
-                viewCardStatus,
+                view,
                 title,
                 TypeButtonsMessageBox.OkCancel,
                 paenlWidth,
@@ -119,7 +119,7 @@ namespace SelleRen.SmartImport
         /// </summary>
         public static async Task<DataTable?> ShowDialog(FileStream fileStream, bool allowAddRow, params ColumnPreview[] columns)
         {
-            SettingsSmartImportView viewCardStatus = new SettingsSmartImportView();
+            SettingsSmartImportView view = new SettingsSmartImportView();
 
             SettingsSmartImport viewModel = new SettingsSmartImport();
             viewModel.AllowAddRows = allowAddRow;
@@ -147,10 +147,10 @@ namespace SelleRen.SmartImport
             // Assigning the stream triggers type detection and the first parse. Everything the
             // parse depends on must be set before this line.
             viewModel.FileStream = fileStream;
-            viewCardStatus.DataContext = viewModel;
+            view.DataContext = viewModel;
 
             if (await MessageBoxWindow.ShowPanel(
-                viewCardStatus,
+                view,
                 title,
                 TypeButtonsMessageBox.OkCancel,
                 paenlWidth,
