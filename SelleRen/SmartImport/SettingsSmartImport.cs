@@ -854,13 +854,13 @@ namespace SelleRen.SmartImport
                     // The paragraph just before the table is used as a caption when its text
                     // contains the word "Таблица". Any index error (for example a table at the
                     // very start of the document) is swallowed and the name stays the bare number.
-                    int rahTable = document.GetPosOfTable(table);
+                    int tablePosition = document.GetPosOfTable(table);
                     try
                     {
-                        XWPFParagraph rahParagraph = document.Paragraphs[document.GetParagraphPos(rahTable - 1)];
-                        if (rahParagraph.Text.Contains("Таблица"))
+                        XWPFParagraph previousParagraph = document.Paragraphs[document.GetParagraphPos(tablePosition - 1)];
+                        if (previousParagraph.Text.Contains("Таблица"))
                         {
-                            tableFromFileViewModel.Name += " - " + rahParagraph.Text;
+                            tableFromFileViewModel.Name += " - " + previousParagraph.Text;
                         }
                     }
                     catch { }
