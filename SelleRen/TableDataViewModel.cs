@@ -853,16 +853,16 @@ public partial class TableDataViewModel : ObservableObject
         string ext = Path.GetExtension(fileName);
         if (ext.Contains('.'))
             ext = ext.Remove(ext.IndexOf('.'), 1);
-        foreach (var extImp in ExtensionsExport)
+        foreach (var extExp in ExtensionsExport)
         {
-            if (extImp.Extension == ext)
+            if (extExp.Extension == ext)
             {
                 // A failed export is shown, not passed over.
-                if (extImp.ExportAsync != null && !await extImp.ExportAsync(fileSaveStream))
+                if (extExp.ExportAsync != null && !await extExp.ExportAsync(fileSaveStream))
                 {
                     BaseMessages.ShowErrorExport();
                 }
-                if (extImp.Export != null && !extImp.Export(fileSaveStream))
+                if (extExp.Export != null && !extExp.Export(fileSaveStream))
                 {
                     BaseMessages.ShowErrorExport();
                 }
