@@ -580,13 +580,13 @@ public partial class TableDataViewModel : ObservableObject
     [RelayCommand]
     private async Task ImportData()
     {
-        var fileSaveStream = await FileTools.OpenFileAsync(FileMode.Open, "", GetExtensionsImport());
-        if (fileSaveStream == null)
+        var fileStream = await FileTools.OpenFileAsync(FileMode.Open, "", GetExtensionsImport());
+        if (fileStream == null)
             return;
         // Path.GetExtension returns ".xlsx", and the leading dot is stripped to match the dot-less
         // keys registered in ExtensionsImport. If there is no extension, ext stays empty and only
         // a key of "" would match it.
-        string ext = Path.GetExtension(fileSaveStream.Name);
+        string ext = Path.GetExtension(fileStream.Name);
         if (ext.Contains('.'))
             ext = ext.Remove(ext.IndexOf('.'), 1);
         DataTable? data = null;
@@ -604,21 +604,21 @@ public partial class TableDataViewModel : ObservableObject
                 // one.
                 if (extImp.ImportAsync != null)
                 {
-                    data = await extImp.ImportAsync(fileSaveStream);
+                    data = await extImp.ImportAsync(fileStream);
                 }
                 if (extImp.Import != null)
                 {
-                    data = extImp.Import(fileSaveStream);
+                    data = extImp.Import(fileStream);
                 }
                 break;
             }
         }
         // Unknown extensions still go through the import dialog rather than being rejected.
         if (!isContainsExtension)
-            data = await SmartImportToDataTable(fileSaveStream);
+            data = await SmartImportToDataTable(fileStream);
         // The stream is closed here even if an importer kept a reference to it, so an importer
         // must finish reading before it returns.
-        fileSaveStream.Close();
+        fileStream.Close();
         if (data == null)
             return;
         if (IsOnlyContains)
@@ -907,9 +907,9 @@ public partial class TableDataViewModel : ObservableObject
     /// <summary>
 	/// Загрузка из XML файла
 	/// </summary>
-	/// <param name="fileSaveStream">Ссылка на файл</param>
+	/// <param name="fileStream">Ссылка на файл</param>
 	/// <returns>Успешно ли загружены значения</returns>
-    public bool LoadXmlData(FileStream fileSaveStream)
+    public bool LoadXmlData(FileStream fileStream)
     {
         DataSet ds;
         if (DataTable.DataSet == null)
@@ -923,7 +923,7 @@ public partial class TableDataViewModel : ObservableObject
         {
             // ReadXml merges into the existing table, so rows are appended and existing ones are
             // not cleared. Any read error becomes a false result.
-            ds.ReadXml(fileSaveStream);
+            ds.ReadXml(fileStream);
         }
         catch
         {
