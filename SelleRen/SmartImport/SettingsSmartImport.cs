@@ -703,26 +703,26 @@ namespace SelleRen.SmartImport
             // Each XML table keeps its original column names as headers, while the internal column
             // names are "1", "2"… by position. Cell values are stored as text, and a failing cell
             // is skipped.
-            foreach (var table in dataSet.Tables)
+            foreach (DataTable table in dataSet.Tables)
             {
                 TableFromFileViewModel tableFromFileViewModel = new TableFromFileViewModel(this);
-                tableFromFileViewModel.Name = ((DataTable)table).TableName;
+                tableFromFileViewModel.Name = table.TableName;
 
-                for (int i = 0; i < ((DataTable)table).Columns.Count; i++)
+                for (int i = 0; i < table.Columns.Count; i++)
                 {
-                    tableFromFileViewModel.AddColumn((i + 1).ToString()).Header = ((DataTable)table).Columns[i].ColumnName;
+                    tableFromFileViewModel.AddColumn((i + 1).ToString()).Header = table.Columns[i].ColumnName;
                 }
-                for (int i = 0; i < ((DataTable)table).Rows.Count; i++)
+                for (int i = 0; i < table.Rows.Count; i++)
                 {
                     tableFromFileViewModel.DataTable.Rows.Add();
                 }
-                for (int j = 0; j < ((DataTable)table).Columns.Count; j++)
+                for (int j = 0; j < table.Columns.Count; j++)
                 {
-                    for (int i = 0; i < ((DataTable)table).Rows.Count; i++)
+                    for (int i = 0; i < table.Rows.Count; i++)
                     {
                         try
                         {
-                            object? value = ((DataTable)table).Rows[i].ItemArray[j];
+                            object? value = table.Rows[i].ItemArray[j];
                             tableFromFileViewModel.DataTable.Rows[i].SetField(j, value?.ToString());
                         }
                         catch { }
