@@ -20,8 +20,8 @@ namespace SelleRen.SmartImport
         : ObservableObject
     {
         private const string title = "Импорт";
-        private const double paenlWidth = 1200.0;
-        private const double paenlHeight = 800.0;
+        private const double panelWidth = 1200.0;
+        private const double panelHeight = 800.0;
         private const int Margin = 5;
 
         [ObservableProperty]
@@ -105,8 +105,8 @@ namespace SelleRen.SmartImport
                 view,
                 title,
                 TypeButtonsMessageBox.OkCancel,
-                paenlWidth,
-                paenlHeight,
+                panelWidth,
+                panelHeight,
                 true))
             {
                 return viewModel.DataTablePreview.DataTable;
@@ -153,8 +153,8 @@ namespace SelleRen.SmartImport
                 view,
                 title,
                 TypeButtonsMessageBox.OkCancel,
-                paenlWidth,
-                paenlHeight,
+                panelWidth,
+                panelHeight,
                 true))
             {
                 return viewModel.DataTablePreview.DataTable;
