@@ -13,15 +13,15 @@ public class ExtensionExport
     
     public string Extension { get; private set; } = "";
 
-    public ExtensionExport(string etension, Func<FileStream, Task<bool>> exportAsync)
+    public ExtensionExport(string extension, Func<FileStream, Task<bool>> exportAsync)
     {
-        Extension = etension;
+        Extension = extension;
         ExportAsync=exportAsync;
     }
 
-    public ExtensionExport(string etension,  Func<FileStream, bool> export)
+    public ExtensionExport(string extension,  Func<FileStream, bool> export)
     {
-        Extension = etension;
+        Extension = extension;
         Export = export;
     }
 }

@@ -18,16 +18,16 @@ public class ExtensionImport
     /// </summary>
     public bool IsOnlyContains { get; private set; } = false;
 
-    public ExtensionImport(string etension, Func<FileStream, Task<DataTable>> importAsync,bool isOnlyContains=false)
+    public ExtensionImport(string extension, Func<FileStream, Task<DataTable>> importAsync,bool isOnlyContains=false)
     {
-        Extension = etension;
+        Extension = extension;
         ImportAsync = importAsync;
         IsOnlyContains=isOnlyContains;
     }
 
-    public ExtensionImport(string etension, Func<FileStream, DataTable> import, bool isOnlyContains = false)
+    public ExtensionImport(string extension, Func<FileStream, DataTable> import, bool isOnlyContains = false)
     {
-        Extension = etension;
+        Extension = extension;
         Import = import;
         IsOnlyContains = isOnlyContains;
     }
