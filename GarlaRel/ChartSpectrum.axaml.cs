@@ -25,7 +25,7 @@ namespace GarlaRel
         /// </summary>
         private CartesianSeries series = new CartesianSeries();
         private CartesianLineSeriesView lineSeriesView = new CartesianLineSeriesView();
-        private ScatterDataAdapter sortedNumericDataAdapter = new ScatterDataAdapter();
+        private ScatterDataAdapter dataAdapter = new ScatterDataAdapter();
         /// <summary>
         /// Reused scratch list for each Data update: cleared, filled with (frequency, level) pairs,
         /// then copied into the adapter in one call.
@@ -120,23 +120,23 @@ namespace GarlaRel
         /// </summary>
         public void AddData((double, double) point)
         {
-            sortedNumericDataAdapter.Add(point);
+            dataAdapter.Add(point);
         }
         public void AddData(double freq, double value)
         {
-            sortedNumericDataAdapter.Add((freq, value));
+            dataAdapter.Add((freq, value));
         }
         public void AddData(float freq, double value)
         {
-            sortedNumericDataAdapter.Add((freq, value));
+            dataAdapter.Add((freq, value));
         }
         public void AddData(double freq, float value)
         {
-            sortedNumericDataAdapter.Add((freq, value));
+            dataAdapter.Add((freq, value));
         }
         public void AddData(float freq, float value)
         {
-            sortedNumericDataAdapter.Add((freq, value));
+            dataAdapter.Add((freq, value));
         }
         /// <summary>
         /// Builds a new list so the property receives a new reference; filling the existing Data
@@ -330,7 +330,7 @@ namespace GarlaRel
 
             // View and adapter are attached before the series joins the chart.
             series.View = lineSeriesView;
-            series.DataAdapter = sortedNumericDataAdapter;
+            series.DataAdapter = dataAdapter;
             this.cartesianChart.Series.Add(series);
             this.cartesianChartAxisX.StripsSource = SpanMarkers;
 
@@ -423,9 +423,9 @@ namespace GarlaRel
 
                         UpdateMarkers();
 
-                        sortedNumericDataAdapter.Clear();
-                        sortedNumericDataAdapter.AddRange(buffer);
-                        series.DataAdapter = sortedNumericDataAdapter;
+                        dataAdapter.Clear();
+                        dataAdapter.AddRange(buffer);
+                        series.DataAdapter = dataAdapter;
 
                         // The format's text is literal and 0 is the digit placeholder, so 1024
                         // points shows "Точек: 1024".
@@ -435,7 +435,7 @@ namespace GarlaRel
                     {
                         // Null or empty data clears the plot but leaves axis ranges, markers and
                         // the count text as they were.
-                        sortedNumericDataAdapter.Clear();
+                        dataAdapter.Clear();
                     }
                 }
             });

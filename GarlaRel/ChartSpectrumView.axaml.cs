@@ -33,7 +33,7 @@ namespace GarlaRel
         /// <summary>
         /// Адаптер
         /// </summary>
-        ScatterDataAdapter sortedNumericDataAdapter = new ScatterDataAdapter();
+        ScatterDataAdapter dataAdapter = new ScatterDataAdapter();
         /// <summary>
         /// Данные
         /// </summary>
@@ -91,7 +91,7 @@ namespace GarlaRel
         {
             // Points added here go straight into the adapter without touching Data. The next Data
             // change clears the adapter and replaces them.
-            sortedNumericDataAdapter.Add(point);
+            dataAdapter.Add(point);
         }
         private List<(double Frequency, double Value)> buffer = new List<(double Frequency, double Value)>();
         /// <summary>
@@ -101,7 +101,7 @@ namespace GarlaRel
         /// <param name="value"></param>
         public void AddData(double freq, double value)
         {
-            sortedNumericDataAdapter.Add(new(freq, value));
+            dataAdapter.Add(new(freq, value));
         }
         /// <summary>
         /// Добавить данные
@@ -110,7 +110,7 @@ namespace GarlaRel
         /// <param name="value"></param>
         public void AddData(float freq, double value)
         {
-            sortedNumericDataAdapter.Add(new((double)freq, value));
+            dataAdapter.Add(new((double)freq, value));
         }
         /// <summary>
         /// Добавить данные
@@ -119,7 +119,7 @@ namespace GarlaRel
         /// <param name="value"></param>
         public void AddData(double freq, float value)
         {
-            sortedNumericDataAdapter.Add(new(freq, (double)value));
+            dataAdapter.Add(new(freq, (double)value));
         }
         /// <summary>
         /// Добавить данные
@@ -128,7 +128,7 @@ namespace GarlaRel
         /// <param name="value"></param>
         public void AddData(float freq, float value)
         {
-            sortedNumericDataAdapter.Add(new((double)freq, (double)value));
+            dataAdapter.Add(new((double)freq, (double)value));
         }
         /// <summary>
         /// Задать данные
@@ -691,7 +691,7 @@ namespace GarlaRel
             });
 
             series.View = lineSeriesView;
-            series.DataAdapter = sortedNumericDataAdapter;
+            series.DataAdapter = dataAdapter;
 
             cartesianChart.Series.Add(series);
             cartesianChartAxisX.StripsSource = SpanMarkers;
@@ -800,9 +800,9 @@ namespace GarlaRel
                                    // 3e6 give 2e6.
                                    CenterPosition = LeftRange + (RightRange - LeftRange) / 2;
                                    UpdateMarkers();
-                                   sortedNumericDataAdapter.Clear();
-                                   sortedNumericDataAdapter.AddRange(buffer);
-                                   series.DataAdapter = sortedNumericDataAdapter;
+                                   dataAdapter.Clear();
+                                   dataAdapter.AddRange(buffer);
+                                   series.DataAdapter = dataAdapter;
                                    // "Точек: " is literal text inside the numeric format and 0
                                    // prints the count. Example: 1024 gives "Точек: 1024".
                                    textBlockCountPoints.Text = $"{value.Count:Точек: 0}";
@@ -811,7 +811,7 @@ namespace GarlaRel
                                {
                                    // Empty or null data only clears the plotted points. Axes,
                                    // markers and the point count keep their last values.
-                                   sortedNumericDataAdapter.Clear();
+                                   dataAdapter.Clear();
                                }
                            }
                        });
