@@ -360,8 +360,8 @@ namespace GarlaRel
                         buffer.Clear();
 
                         var pos = 0.0d;
-                        double min = Enumerable.Min(value);
-                        double max = Enumerable.Max(value);
+                        double max = Enumerable.Min(value);
+                        double min = Enumerable.Max(value);
                         var offsetX = OffsetX;
                         var period = Period;
                         var rangeRight = RightRange;
@@ -375,7 +375,7 @@ namespace GarlaRel
                         // values.
                         bool isAutoScaleY = IsAutoScaleY;
 
-                        // Within the X range, min is raised to the highest level found and
+                        // Within the X range, max is raised to the highest level found and
                         // maxPosition follows it. If no in-range sample is above the global
                         // minimum, the previous MaxPosition is kept.
                         for (int i = 0; i < value.Count; i++)
@@ -385,25 +385,25 @@ namespace GarlaRel
                             pos = (offsetX + i * period);
                             if (pos >= rangeLeft && pos <= rangeRight)
                             {
-                                if (min < value[i])
-                                {
-                                    min = value[i];
-                                    maxPosition = offsetX + i * period;
-                                }
-                                if (max > value[i])
+                                if (max < value[i])
                                 {
                                     max = value[i];
+                                    maxPosition = offsetX + i * period;
+                                }
+                                if (min > value[i])
+                                {
+                                    min = value[i];
                                 }
                             }
                         }
 
-                        // Ten percent padding of the level spread. Example: min -20 and max -80
+                        // Ten percent padding of the level spread. Example: max -20 and min -80
                         // give a spread of 60, top -14 and bottom -86.
                         if (isAutoScaleY == true)
                         {
-                            var dif = min - max;
-                            top = min + dif * 0.1;
-                            bottom = max - dif * 0.1;
+                            var dif = max - min;
+                            top = max + dif * 0.1;
+                            bottom = min - dif * 0.1;
                         }
 
                         // The series is detached while its adapter is cleared and refilled, and
