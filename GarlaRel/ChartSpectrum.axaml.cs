@@ -215,17 +215,17 @@ namespace GarlaRel
                 // Double.MinValue as the start lets any sample win, so the left peak is the
                 // highest sample from LeftRange up to the marker, excluding the marker's own
                 // sample.
-                double max = Double.MinValue;
-                double positionMax = 0;
+                double maxLeft = Double.MinValue;
+                double positionMaxLeft = 0;
                 // Truncated, not rounded, and floored at index 0.
                 var startPos = (int)((LeftRange - OffsetX) / Period);
                 startPos = startPos < 0 ? 0 : startPos;
                 for (int i = startPos; i < pos; i++)
                 {
-                    if (Data[i] > max)
+                    if (Data[i] > maxLeft)
                     {
-                        max = Data[i];
-                        positionMax = i;
+                        maxLeft = Data[i];
+                        positionMaxLeft = i;
                     }
                 }
                 double maxRight = Double.MinValue;
@@ -243,7 +243,7 @@ namespace GarlaRel
                 }
                 // When a side has no samples, its peak index stays 0 and the position reported is
                 // OffsetX.
-                marker.PositionMaxLeft = positionMax * Period + OffsetX;
+                marker.PositionMaxLeft = positionMaxLeft * Period + OffsetX;
                 marker.PositionMaxRight = positionMaxRight * Period + OffsetX;
 
                 // Noise markers take their value from GetValueNoiseMarker, using the unsnapped

@@ -570,39 +570,39 @@ namespace GarlaRel
                 //обновляем значение
                 double v = Data[i];
                 //вычисляем макс. значения слева и справа
-                double pclmax = Double.MinValue;
-                double pi = 0;
+                double maxLeft = Double.MinValue;
+                double positionMaxLeft = 0;
                 // Left peak search covers samples from the truncated index of LeftRange up to, but
-                // not including, the marker. If that span is empty, pi stays 0 and PositionMaxLeft
+                // not including, the marker. If that span is empty, positionMaxLeft stays 0 and PositionMaxLeft
                 // becomes OffsetX.
-                int il = (int)((LeftRange - OffsetX) / Period);
+                int startIndex = (int)((LeftRange - OffsetX) / Period);
 
-                il = il < 0 ? 0 : il;
-                for (int j = il; j < i; j++)
+                startIndex = startIndex < 0 ? 0 : startIndex;
+                for (int j = startIndex; j < i; j++)
                 {
-                    if (Data[j] > pclmax)
+                    if (Data[j] > maxLeft)
                     {
-                        pclmax = Data[j];
-                        pi = j;
+                        maxLeft = Data[j];
+                        positionMaxLeft = j;
                     }
                 }
-                double pcrmax = Double.MinValue;
-                double pr = 0;
+                double maxRight = Double.MinValue;
+                double positionMaxRight = 0;
                 // Right peak search covers samples after the marker up to the truncated index of
-                // RightRange, capped at Count. If that span is empty, pr stays 0 and
+                // RightRange, capped at Count. If that span is empty, positionMaxRight stays 0 and
                 // PositionMaxRight becomes OffsetX.
-                int ir = (int)((RightRange - OffsetX) / Period);
-                ir = ir > Data.Count ? Data.Count : ir;
-                for (int j = i + 1; j < ir; j++)
+                int stopIndex = (int)((RightRange - OffsetX) / Period);
+                stopIndex = stopIndex > Data.Count ? Data.Count : stopIndex;
+                for (int j = i + 1; j < stopIndex; j++)
                 {
-                    if (Data[j] > pcrmax)
+                    if (Data[j] > maxRight)
                     {
-                        pcrmax = Data[j];
-                        pr = j;
+                        maxRight = Data[j];
+                        positionMaxRight = j;
                     }
                 }
-                marker.PositionMaxLeft = pi * Period + OffsetX;
-                marker.PositionMaxRight = pr * Period + OffsetX;
+                marker.PositionMaxLeft = positionMaxLeft * Period + OffsetX;
+                marker.PositionMaxRight = positionMaxRight * Period + OffsetX;
                 //если это маркер шума - то необходимо выполнить вычисление
                 if (marker.Type.Type == TypeMarker.Types.Noise)
                 {
