@@ -410,9 +410,9 @@ namespace GarlaRel
                 // updated, to show whether a press would grab the line.
                 if (markerMoved !=null)
                 {
-                    var pointert = e.GetCurrentPoint(cartesianChart);
+                    var pointerPoint = e.GetCurrentPoint(cartesianChart);
 
-                    CartesianDiagramCoordinates point = cartesianChart.ScreenPointToDiagramPoint(pointert.Position);
+                    CartesianDiagramCoordinates point = cartesianChart.ScreenPointToDiagramPoint(pointerPoint.Position);
                     // Outside the plot the line stays at its last position inside the viewport.
                     if (point.InsideViewport)
                     {
@@ -429,8 +429,8 @@ namespace GarlaRel
                 }
                 else
                 {
-                    var pointert = e.GetCurrentPoint(cartesianChart);
-                    if (GetLineUnderMouse(pointert)!=null)
+                    var pointerPoint = e.GetCurrentPoint(cartesianChart);
+                    if (GetLineUnderMouse(pointerPoint)!=null)
                     {
                         // A horizontal resize cursor shows that the marker can be dragged along X.
                         this.Cursor = new Cursor(StandardCursorType.SizeWestEast);
@@ -450,9 +450,9 @@ namespace GarlaRel
         {
             if (IsVisibleMarker)
             {
-                var pointert = e.GetCurrentPoint(cartesianChart);
+                var pointerPoint = e.GetCurrentPoint(cartesianChart);
 
-                var line = GetLineUnderMouse(pointert);
+                var line = GetLineUnderMouse(pointerPoint);
                 if (line != null)
                 {
                     markerMoved = line;
@@ -464,13 +464,13 @@ namespace GarlaRel
         /// Returns constantLine when the pointer X is within 1% of the visible X range of it, and
         /// null otherwise. The threshold line on the right axis is never returned.
         /// </summary>
-        private ConstantLine GetLineUnderMouse(PointerPoint pointert)
+        private ConstantLine GetLineUnderMouse(PointerPoint pointerPoint)
         {
             // A failed coordinate lookup or cast counts as no line under the pointer.
             try
             {
 
-                CartesianDiagramCoordinates point = cartesianChart.ScreenPointToDiagramPoint(pointert.Position);
+                CartesianDiagramCoordinates point = cartesianChart.ScreenPointToDiagramPoint(pointerPoint.Position);
 
                 double? xValue = (double)point.AxesX.First().Value;
 

@@ -509,9 +509,9 @@ namespace GarlaRel
             {
             }
         }
-        private MarkerSpectrumViewModel? GetLineUnderMouse(PointerPoint pointert)
+        private MarkerSpectrumViewModel? GetLineUnderMouse(PointerPoint pointerPoint)
         {
-            var diagram = cartesianChart.ScreenPointToDiagramPoint(pointert.Position);
+            var diagram = cartesianChart.ScreenPointToDiagramPoint(pointerPoint.Position);
             var positionCursor = (double)diagram.AxesX.First().Value;
 
             double widthAxis = 0;

@@ -921,11 +921,11 @@ namespace GarlaRel
         /// <summary>
         /// Получить маркер с линией под мышью
         /// </summary>
-        /// <param name="pointert"></param>
+        /// <param name="pointerPoint"></param>
         /// <returns></returns>
-        MarkerSpectrumViewModel? GetLineUnderMouse(PointerPoint pointert)
+        MarkerSpectrumViewModel? GetLineUnderMouse(PointerPoint pointerPoint)
         {
-            double mouseDiangramPosX = (double)(cartesianChart.ScreenPointToDiagramPoint(pointert.Position).AxesX.First().Value);
+            double mouseDiagramPosX = (double)(cartesianChart.ScreenPointToDiagramPoint(pointerPoint.Position).AxesX.First().Value);
             double offsetRange = 0;
             if (cartesianChartAxisX.Range != null && cartesianChartAxisX.Range.VisualMax != null && cartesianChartAxisX.Range.VisualMin != null)
             {
@@ -940,7 +940,7 @@ namespace GarlaRel
             //ищем маркер с одинаковой координатой меньше некоторого смещения
             foreach (var item in Markers)
             {
-                if (Math.Abs(item.Position - mouseDiangramPosX) < offsetRange)
+                if (Math.Abs(item.Position - mouseDiagramPosX) < offsetRange)
                 {
                     // Static markers are never returned, so they cannot be dragged. The first
                     // non-static marker within tolerance, in collection order, wins.
