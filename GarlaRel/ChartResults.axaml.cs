@@ -274,7 +274,7 @@ namespace GarlaRel
             
             // A drag changes AxisValue on every move. Skipping while markerMoved is set means
             // PositionMarker changes once, on release, and not on every move.
-            this.constantLine.GetObservable(ConstantLine.AxisValueProperty).Subscribe(vavue =>
+            this.constantLine.GetObservable(ConstantLine.AxisValueProperty).Subscribe(value =>
             {
                 if (markerMoved == null && constantLine.AxisValue != null)
                 {
