@@ -27,7 +27,7 @@ public partial class MarkersSpectrum : UserControl
     /// Source of the number in each marker title. It only grows while markers exist, so removed
     /// numbers are not reused: after adding 1, 2, 3 and removing 2, the next marker is 4.
     /// </summary>
-    private int count;
+    private int lastMarkerNumber;
 
     public MarkersSpectrum()
     {
@@ -37,8 +37,8 @@ public partial class MarkersSpectrum : UserControl
         // A new marker starts at position 0 and becomes the selected one.
         this.AddMarkerCommand = new RelayCommand(() =>
         {
-            this.count++;
-            this.Markers.Add(new MarkerSpectrumViewModel(this.count.ToString(), 0d));
+            this.lastMarkerNumber++;
+            this.Markers.Add(new MarkerSpectrumViewModel(this.lastMarkerNumber.ToString(), 0d));
             this.SelectedMarker = this.Markers.Count > 0 ? this.Markers.Last() : null;
         });
 
@@ -51,10 +51,10 @@ public partial class MarkersSpectrum : UserControl
             // calls.
             if (this.SelectedMarker.ParentForDelta != null)
                 return;
-            this.count++;
+            this.lastMarkerNumber++;
             // The title records the reference, e.g. "4 (Δ2)" for the fourth marker measured
             // against marker 2.
-            this.Markers.Add(new MarkerSpectrumViewModel(this.count + " (Δ" + this.SelectedMarker.Title + ")", 0d)
+            this.Markers.Add(new MarkerSpectrumViewModel(this.lastMarkerNumber + " (Δ" + this.SelectedMarker.Title + ")", 0d)
             {
                 ParentForDelta = this.SelectedMarker
             });
@@ -72,7 +72,7 @@ public partial class MarkersSpectrum : UserControl
             // Numbering restarts only once the list is empty, so the next marker is titled "1"
             // again.
             if (this.Markers.Count == 0)
-                this.count = 0;
+                this.lastMarkerNumber = 0;
         });
 
 
