@@ -251,7 +251,7 @@ namespace GarlaRel
                 if (marker.Type.Type == TypeMarker.Types.Noise)
                 {
                     var args = new NoiseMarkerArgs(posInput, Period, OffsetX, RightRange - LeftRange);
-                    value = (double)GetValueNoiseMarker(args);
+                    value = GetValueNoiseMarker(args);
                 }
                 // A delta marker shows the level difference and the absolute frequency distance to
                 // its parent.

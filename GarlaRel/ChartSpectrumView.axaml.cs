@@ -110,7 +110,7 @@ namespace GarlaRel
         /// <param name="value"></param>
         public void AddData(float freq, double value)
         {
-            dataAdapter.Add(new((double)freq, value));
+            dataAdapter.Add(new(freq, value));
         }
         /// <summary>
         /// Добавить данные
@@ -119,7 +119,7 @@ namespace GarlaRel
         /// <param name="value"></param>
         public void AddData(double freq, float value)
         {
-            dataAdapter.Add(new(freq, (double)value));
+            dataAdapter.Add(new(freq, value));
         }
         /// <summary>
         /// Добавить данные
@@ -128,7 +128,7 @@ namespace GarlaRel
         /// <param name="value"></param>
         public void AddData(float freq, float value)
         {
-            dataAdapter.Add(new((double)freq, (double)value));
+            dataAdapter.Add(new(freq, value));
         }
         /// <summary>
         /// Задать данные

@@ -95,15 +95,15 @@ namespace GarlaRel
         }
         public void Add(float freq, double value)
         {
-            DataAdapter.Add(((double)freq, value));
+            DataAdapter.Add((freq, value));
         }
         public void Add(double freq, float value)
         {
-            DataAdapter.Add((freq, (double)value));
+            DataAdapter.Add((freq, value));
         }
         public void Add(float freq, float value)
         {
-            DataAdapter.Add(((double)freq, (double)value));
+            DataAdapter.Add((freq, value));
         }
     }
 }
