@@ -129,7 +129,7 @@ namespace GarlaRel
             // control gets its own here; otherwise SetData on one chart would change the others.
             DataAdapter = new SortedNumericDataAdapter();
             this.GetObservable(LabelYProperty).Subscribe(value => { });
-            this.GetObservable(LogarithmicBaseProperty).Subscribe(value => { var o = DataAdapter; });
+            this.GetObservable(LogarithmicBaseProperty).Subscribe(value => { });
             // GetObservable emits the current value on subscribe, so the theme colour is applied
             // once during construction and again whenever AutoColor changes.
             this.GetObservable(AutoColorProperty).Subscribe(value => { UpdateColorChart(); });

@@ -904,8 +904,6 @@ namespace GarlaRel
             try
             {
                 PointerPoint p = e.GetCurrentPoint(cartesianChart);
-                var x = p.Position.X;
-                var y = p.Position.Y;
 
                 var marker = GetLineUnderMouse(p);
 
