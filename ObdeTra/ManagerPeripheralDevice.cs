@@ -20,7 +20,7 @@ public partial class ManagerPeripheralDevice : ObservableObject, IDisposable
     private List<string> portConnected = [];
     private SectionMainConfig? config;
     private const string nameSection = "devices";
-    private const string keyIPAdress = "ip";
+    private const string keyIPAddress = "ip";
     private const string keyPort = "port";
 
 
@@ -70,7 +70,7 @@ public partial class ManagerPeripheralDevice : ObservableObject, IDisposable
     public void SetConfig(MainConfig mainConfig)
     {
         config = mainConfig.AddSection(nameSection);
-        var ip = config.GetValue(keyIPAdress);
+        var ip = config.GetValue(keyIPAddress);
         if (System.Net.IPAddress.TryParse(ip, out var iPAddress) && iPAddress is not null)
             IPAddress = ip;
         if (int.TryParse(config.GetValue(keyPort), out int port))
@@ -196,7 +196,7 @@ public partial class ManagerPeripheralDevice : ObservableObject, IDisposable
         if (value == null)
             return;
         if (System.Net.IPAddress.TryParse(IPAddress, out var iPAddress) && iPAddress != null)
-            config?.SetValue(keyIPAdress, value);
+            config?.SetValue(keyIPAddress, value);
     }
 
     partial void OnPortChanged(int? value)

@@ -82,35 +82,35 @@ public abstract class PeripheralDeviceBase : IDisposable
     /// <summary>
     /// Метод для отправки команды запроса или изменения параметра.
     /// </summary>
-    /// <param name="comand">Команда запроса или изменения параметра.</param>
+    /// <param name="command">Команда запроса или изменения параметра.</param>
     /// <param name="value">Значение параметра.</param>
-    public int SetParameters(string comand, int value)
+    public int SetParameters(string command, int value)
     {
-        if (int.TryParse(SetParameters(comand, value.ToString()!.Replace(',', '.')).Replace("\n", string.Empty).Replace('.', ','), out var newValue))
+        if (int.TryParse(SetParameters(command, value.ToString()!.Replace(',', '.')).Replace("\n", string.Empty).Replace('.', ','), out var newValue))
             return newValue;
         return value;
     }
-    public double SetParameters(string comand, double value, string units = "")
+    public double SetParameters(string command, double value, string units = "")
     {
         // The value is sent with '.', and the reply is read with '.' whatever the culture, e.g.
         // "0.25\n" gives 0.25. If the reply does not parse, the requested value is returned.
-        if (double.TryParse(SetParameters(comand, value.ToString()!.Replace(',', '.') + units).Replace("\n", string.Empty), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var newValue))
+        if (double.TryParse(SetParameters(command, value.ToString()!.Replace(',', '.') + units).Replace("\n", string.Empty), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var newValue))
             return newValue;
         return value;
     }
-    public bool SetParameters(string comand, bool value, string valueTrue = "1", string valueFalse = "0")
+    public bool SetParameters(string command, bool value, string valueTrue = "1", string valueFalse = "0")
     {
         // True when the reply contains valueTrue, e.g. "1\n" gives true.
-        return SetParameters(comand, value ? valueTrue : valueFalse).Replace("\n", string.Empty).Contains(valueTrue);
+        return SetParameters(command, value ? valueTrue : valueFalse).Replace("\n", string.Empty).Contains(valueTrue);
     }
     /// <summary>
     /// Sets the value, then queries it. The device's readback is returned for the typed overloads
     /// to parse.
     /// </summary>
-    public string SetParameters(string comand, string value)
+    public string SetParameters(string command, string value)
     {
-        SendCommand(comand + " " + value);
-        SendCommand(comand + "?");
+        SendCommand(command + " " + value);
+        SendCommand(command + "?");
         return ReadResponse();
     }
     /// <summary>
