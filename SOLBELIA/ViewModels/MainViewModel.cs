@@ -310,7 +310,7 @@ namespace SOLBELIA.ViewModels
         }
 
         [RelayCommand]
-        private async Task TabReserchAepSelected()
+        private async Task TabResearchAepSelected()
         {
             await HideAllTab();
             if (ManagerAdcDac.Selected is null) return;
@@ -323,7 +323,7 @@ namespace SOLBELIA.ViewModels
         }
 
         [RelayCommand]
-        private async Task TabReserchLfPeminSelected()
+        private async Task TabResearchLfPeminSelected()
         {
             await HideAllTab();
             if (ManagerAdcDac.Selected is null) return;

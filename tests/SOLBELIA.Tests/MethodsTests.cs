@@ -166,7 +166,7 @@ public sealed class MethodsTests : IDisposable
     {
         await Run(viewModel.TabFindAepSelectedCommand.ExecuteAsync(null));
         TypeList(viewModel.FindAEP, 700);
-        await Run(viewModel.TabReserchAepSelectedCommand.ExecuteAsync(null));
+        await Run(viewModel.TabResearchAepSelectedCommand.ExecuteAsync(null));
         ResearchAEPViewModel research = viewModel.ResearchAEP;
         Assert.True(Tab<TabResearchAEP>().IsVisible);
         TypeList(research, 1500, 3000, 4500);
@@ -192,7 +192,7 @@ public sealed class MethodsTests : IDisposable
         MethodsTests restarted = new MethodsTests();
         try
         {
-            await Run(restarted.viewModel.TabReserchAepSelectedCommand.ExecuteAsync(null));
+            await Run(restarted.viewModel.TabResearchAepSelectedCommand.ExecuteAsync(null));
             await Run(restarted.viewModel.TabFindAepSelectedCommand.ExecuteAsync(null));
             Assert.Equal([1500, 3000, 4500], restarted.viewModel.ResearchAEP.Frequencies);
             Assert.Equal([700], restarted.viewModel.FindAEP.Frequencies);
@@ -206,7 +206,7 @@ public sealed class MethodsTests : IDisposable
     [AvaloniaFact]
     public async Task Lf_pemin_research_reads_the_spectrum_with_the_test_signal_on_and_off()
     {
-        await Run(viewModel.TabReserchLfPeminSelectedCommand.ExecuteAsync(null));
+        await Run(viewModel.TabResearchLfPeminSelectedCommand.ExecuteAsync(null));
         ResearchLfPeminViewModel pemin = viewModel.ResearchLfPemin;
         TabResearchALfPemin tab = Tab<TabResearchALfPemin>();
         await WaitFor(() => tab.Chart.Data.Count > 0);
